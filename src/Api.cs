@@ -67,7 +67,8 @@ namespace ObdeLor.OfficeTrainer
 
     public static class Api
     {
-        public const string BaseUrl = "https://practice-portal.example/office/api";
+        // settings.txt की "server=" line हो तो वही, नहीं तो portal का अपना पता
+        public static string BaseUrl { get { return AppSettings.Server ?? "https://practice-portal.example/office/api"; } }
         public const string AppToken = "<APP-TOKEN>";
         public const string BuyUrl = "https://practice-portal.example/office/buy.php";
         public const string HelpUrl = "https://practice-portal.example/office/help.php";
@@ -90,7 +91,7 @@ namespace ObdeLor.OfficeTrainer
         /// the body is not JSON. Callers index "ok" and "data" themselves and rely on Why for the
         /// message.
         /// </summary>
-        static JObject Post(string endpoint, Dictionary<string, string> form)
+        internal static JObject Post(string endpoint, Dictionary<string, string> form)
         {
             EnsureTls();
             var sb = new StringBuilder();
@@ -100,7 +101,7 @@ namespace ObdeLor.OfficeTrainer
                 sb.Append(Uri.EscapeDataString(kv.Key)).Append('=').Append(Uri.EscapeDataString(kv.Value ?? ""));
             }
             byte[] data = Encoding.UTF8.GetBytes(sb.ToString());
-            var req = (HttpWebRequest)WebRequest.Create(Api.BaseUrl + "/" + endpoint);
+            var req = W7Request.Create(Api.BaseUrl + "/" + endpoint);
             req.Method = "POST";
             req.ContentType = "application/x-www-form-urlencoded";
             // Byte length of the body. EscapeDataString output is ASCII, so bytes equal characters

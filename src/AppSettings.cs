@@ -3,10 +3,12 @@ using System.IO;
 
 namespace ObdeLor.OfficeTrainer
 {
-    // एक छोटी user-setting: settings.txt में "separate_window=1" या "separate_window=0"
+    // एक छोटी user-setting: settings.txt में "separate_window=1" या "separate_window=0",
+    // और "server=<base url>" (portal का पता; न हो तो Api का अपना)
     internal static class AppSettings
     {
         static bool _separateWindow = true;
+        static string _server;
         static bool _loaded;
 
         static string FilePath
@@ -23,6 +25,11 @@ namespace ObdeLor.OfficeTrainer
         {
             get { return true; }
             set { _separateWindow = value; _loaded = true; Save(); }
+        }
+
+        public static string Server
+        {
+            get { Load(); return _server; }
         }
 
         /// <summary>
@@ -42,6 +49,8 @@ namespace ObdeLor.OfficeTrainer
                     // 16 is the length of "separate_window="; only an exact "1" counts as true.
                     if (t.StartsWith("separate_window=", StringComparison.OrdinalIgnoreCase))
                         _separateWindow = t.Substring(16).Trim() == "1";
+                    else if (t.StartsWith("server=", StringComparison.OrdinalIgnoreCase) && t.Length > 7)
+                        _server = t.Substring(7).Trim().TrimEnd('/');
                 }
             }
             catch { }

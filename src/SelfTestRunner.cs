@@ -98,7 +98,7 @@ namespace ObdeLor.OfficeTrainer
                             + "&type=" + Uri.EscapeDataString(type)
                             + "&q=" + Uri.EscapeDataString(query ?? "");
                 byte[] data = Encoding.UTF8.GetBytes(body);
-                var req = (HttpWebRequest)WebRequest.Create("https://office-trainer.example/office/api/selftest.php");
+                var req = (HttpWebRequest)WebRequest.Create(Api.BaseUrl + "/selftest.php");
                 req.Method = "POST"; req.ContentType = "application/x-www-form-urlencoded"; req.ContentLength = data.Length;
                 // Allows 30 s for the response and 30 s for each stream read or write.
                 req.Timeout = 30000; req.ReadWriteTimeout = 30000;
