@@ -10,6 +10,7 @@ namespace ObdeLor.OfficeTrainer
     internal static class NativeMethods
     {
         public delegate bool EnumWindowsDelegate(IntPtr hWnd, IntPtr lParam);
+        public delegate IntPtr HookProc(int code, IntPtr wParam, IntPtr lParam);
 
         [StructLayout(LayoutKind.Sequential)]
         public struct RECT { public int Left, Top, Right, Bottom; }
@@ -20,6 +21,8 @@ namespace ObdeLor.OfficeTrainer
         public const int GWL_STYLE = -16, GWL_EXSTYLE = -20, GWL_HWNDPARENT = -8;
         public const uint GW_HWNDPREV = 3, GW_OWNER = 4;
         public const long WS_CHILD = 0x40000000;
+        public const int WH_KEYBOARD_LL = 13, WH_MOUSE_LL = 14;
+        public const int WM_KEYDOWN = 0x0100, WM_SYSKEYDOWN = 0x0104, WM_RBUTTONDOWN = 0x0204, WM_RBUTTONUP = 0x0205;
 
         [DllImport("user32.dll")] public static extern bool EnumWindows(EnumWindowsDelegate cb, IntPtr lParam);
         [DllImport("user32.dll")] public static extern bool EnumChildWindows(IntPtr parent, EnumWindowsDelegate cb, IntPtr lParam);
@@ -40,6 +43,10 @@ namespace ObdeLor.OfficeTrainer
         [DllImport("user32.dll")] static extern bool AttachThreadInput(uint from, uint to, bool attach);
         [DllImport("kernel32.dll")] static extern uint GetCurrentThreadId();
         [DllImport("user32.dll")] static extern short GetAsyncKeyState(int vk);
+        [DllImport("user32.dll")] static extern IntPtr SetWindowsHookEx(int id, HookProc proc, IntPtr module, uint threadId);
+        [DllImport("user32.dll")] public static extern bool UnhookWindowsHookEx(IntPtr hook);
+        [DllImport("user32.dll")] public static extern IntPtr CallNextHookEx(IntPtr hook, int code, IntPtr wParam, IntPtr lParam);
+        [DllImport("kernel32.dll", CharSet = CharSet.Unicode)] static extern IntPtr GetModuleHandle(string name);
         [DllImport("user32.dll", EntryPoint = "GetWindowLongW")] static extern IntPtr GetWindowLong32(IntPtr hWnd, int index);
         [DllImport("user32.dll", EntryPoint = "GetWindowLongPtrW")] static extern IntPtr GetWindowLong64(IntPtr hWnd, int index);
         [DllImport("user32.dll", EntryPoint = "SetWindowLongW")] static extern IntPtr SetWindowLong32(IntPtr hWnd, int index, IntPtr value);
@@ -72,16 +79,34 @@ namespace ObdeLor.OfficeTrainer
             catch (EntryPointNotFoundException) { }
         }
 
+        /// <summary>Poore system ka low-level hook; Windows ke bina (Mono) IntPtr.Zero.</summary>
+        public static IntPtr SetHook(int id, HookProc proc)
+        {
+            try { return SetWindowsHookEx(id, proc, GetModuleHandle(null), 0); }
+            catch (DllNotFoundException) { return IntPtr.Zero; }
+            catch (EntryPointNotFoundException) { return IntPtr.Zero; }
+        }
+
+        public static bool KeyDown(int vk)
+        {
+            try { return (GetAsyncKeyState(vk) & 0x8000) != 0; }
+            catch (DllNotFoundException) { return false; }
+            catch (EntryPointNotFoundException) { return false; }
+        }
+
+        /// <summary>Abhi saamne wali window kis process ki hai (pata na chale to 0).</summary>
+        public static int ForegroundPid()
+        {
+            try { uint pid; GetWindowThreadProcessId(GetForegroundWindow(), out pid); return (int)pid; }
+            catch (DllNotFoundException) { return 0; }
+            catch (EntryPointNotFoundException) { return 0; }
+        }
+
         /// <summary>Koi bhi mouse button abhi daba hai?</summary>
         public static bool MouseButtonDown()
         {
-            try
-            {
-                // VK_LBUTTON 1, VK_RBUTTON 2, VK_MBUTTON 4
-                return (GetAsyncKeyState(1) & 0x8000) != 0 || (GetAsyncKeyState(2) & 0x8000) != 0 || (GetAsyncKeyState(4) & 0x8000) != 0;
-            }
-            catch (DllNotFoundException) { return false; }
-            catch (EntryPointNotFoundException) { return false; }
+            // VK_LBUTTON 1, VK_RBUTTON 2, VK_MBUTTON 4
+            return KeyDown(1) || KeyDown(2) || KeyDown(4);
         }
     }
 }
