@@ -8,7 +8,7 @@ namespace ObdeLor.OfficeTrainer
     /// Grading helpers: OfficeLate ke through raw get/set/call, typed reads,
     /// Word/Excel colour resolve aur colour-name match, aur debug log.
     /// </summary>
-    internal static class GradeKit
+    internal static partial class GradeKit
     {
         // ---------------------------------------------------------------
         // raw binder access
@@ -175,7 +175,7 @@ namespace ObdeLor.OfficeTrainer
         /// <summary>
         /// These are reference RGB triples, and ColorIs accepts each channel within 8 of them.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<string, int[]> STD =
+        internal static readonly System.Collections.Generic.Dictionary<string, int[]> STD =
             new System.Collections.Generic.Dictionary<string, int[]>
         {
             { "dark_red",    new int[] { 192,   0,   0 } },
