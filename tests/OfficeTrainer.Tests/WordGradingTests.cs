@@ -33,11 +33,18 @@ namespace ObdeLor.OfficeTrainer.Tests
             return d.Range(i, i + phrase.Length);
         }
 
-        static bool[] Grade(List<Question> qs, object doc) { return qs.Select(q => q.Grade((Document)doc)).ToArray(); }
+        // as TestForm.SubmitExam grades
+        static bool[] Grade(List<Question> qs, object doc) { return qs.Select(q => DynamicGrader.GradeLate(q, doc)).ToArray(); }
+
+        static QuestionSpec Spec(int q, string type, int para, string phrase, string value)
+        {
+            return new QuestionSpec { q_no = q, text = type, check_type = type, para_no = para, phrase = phrase, value1 = value };
+        }
 
         [Fact]
-        public void Word_exercise_1_passes_only_after_each_edit()
+        public void Word_graders_pass_only_after_the_matching_edits()
         {
+            // the built-in Word Exercise 1 (typed interop), edits through the typed interfaces
             List<Question> qs = QuestionBank.WordExercise1();
             WordDocument d = Open(QuestionBank.Paragraphs);
             Assert.Equal(5, d.Paragraphs.Count);
@@ -63,6 +70,28 @@ namespace ObdeLor.OfficeTrainer.Tests
 
             Assert.All(Grade(qs, d), Assert.True);
             Assert.Equal(5, d.Paragraphs.Count);
+
+            // a spec-built set (late bound), edits made the way VB late binding hands them on
+            qs = DynamicGrader.Build(new List<QuestionSpec>
+            {
+                Spec(1, "bold_phrase", 2, "computer skills", ""),
+                Spec(2, "underline_para", 1, "", ""),
+                Spec(3, "align_para", 3, "", "center"),
+                Spec(3, "color_phrase", 1, "typing speed", "red"),
+                Spec(4, "font_size_para", 4, "", "18"),
+            });
+            d = Open(QuestionBank.Paragraphs);
+            Assert.All(Grade(qs, d), Assert.False);
+
+            OfficeLate.Set(OfficeLate.Get(Hit(d, "computer skills"), "Font"), "Bold", true);
+            OfficeLate.Set(OfficeLate.Get(Hit(d, "computer skills", 2), "Font"), "Bold", true);
+            OfficeLate.Set(OfficeLate.Get(Body(d, 1), "Font"), "Underline", 1);
+            OfficeLate.Set(OfficeLate.Call(OfficeLate.Get(d, "Paragraphs"), "Item", 3), "Alignment", 1);
+            OfficeLate.Set(OfficeLate.Get(Hit(d, "typing speed"), "Font"), "Color", 255);
+            Assert.Equal(new[] { true, true, false, false }, Grade(qs, d));   // Q3 wants both checks
+            OfficeLate.Set(OfficeLate.Get(Hit(d, "typing speed", 2), "Font"), "Color", 255);
+            OfficeLate.Set(OfficeLate.Get(OfficeLate.Get(d, "Content"), "Font"), "Size", 18.0);
+            Assert.Equal(new[] { true, true, true, true }, Grade(qs, d));
         }
     }
 }
