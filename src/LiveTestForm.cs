@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
-using PdfReport;
+using static ObdeLor.OfficeTrainer.PdfReport;
 
 namespace ObdeLor.OfficeTrainer
 {
@@ -496,7 +496,7 @@ namespace ObdeLor.OfficeTrainer
                 // Register runs off the UI thread while this loop pumps messages, so the window
                 // keeps painting. The result is read only after the worker has ended. Log In is
                 // disabled and _running is set first, so pumping cannot start a second login.
-                System.Threading.Thread worker = new System.Threading.Thread(delegate
+                System.Threading.Thread worker = new System.Threading.Thread(delegate ()
                 {
                     result = LiveApi.Register(_test.Id, _student);
                 });
