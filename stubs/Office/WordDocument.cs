@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using Microsoft.Office.Interop.Word;
@@ -28,6 +29,8 @@ namespace OfficeStandIns
 
         public WordApplication Application { get { return _app; } }
         public bool Saved { get; set; }
+        public bool TrackRevisions { get; set; }
+        public bool AutoHyphenation { get; set; }
         public WordPageSetup PageSetup { get; private set; }
         public WordSections Sections { get { return new WordSections(this); } }
         public WordRange Content { get { return new WordRange(this, 0, Length); } }
@@ -104,6 +107,30 @@ namespace OfficeStandIns
             return v;
         }
 
+        /// <summary>Puts t over the characters from s on, each keeping its format.</summary>
+        internal void Overwrite(int s, string t)
+        {
+            _text = _text.Substring(0, s) + t + _text.Substring(s + t.Length);
+            Saved = false;
+        }
+
+        /// <summary>Puts the paragraphs [s, e) touches in the order of their text; each keeps its formats.</summary>
+        internal void SortParas(int s, int e, bool desc)
+        {
+            List<int[]> spans = Spans(s, e);
+            if (spans.Count < 2) return;
+            int a = spans[0][0], b = spans[spans.Count - 1][1];
+            List<int[]> order = spans.OrderBy(p => Slice(p[0], p[1] - 1), StringComparer.InvariantCultureIgnoreCase).ToList();
+            if (desc) order.Reverse();
+            StringBuilder t = new StringBuilder();
+            List<Fmt> f = new List<Fmt>();
+            foreach (int[] p in order) { t.Append(Slice(p[0], p[1])); f.AddRange(_fmt.GetRange(p[0], p[1] - p[0])); }
+            _text = _text.Substring(0, a) + t + _text.Substring(b);
+            _fmt.RemoveRange(a, b - a);
+            _fmt.InsertRange(a, f);
+            Saved = false;
+        }
+
         internal void CharApply(int s, int e, string key, object v)
         {
             for (int i = s; i < e; i++) _fmt[i] = _fmt[i].With(key, v);
@@ -156,6 +183,10 @@ namespace OfficeStandIns
             { "Alignment", 0 }, { "SpaceBefore", 0f }, { "SpaceAfter", 8f },
             { "LineSpacingRule", (int)WdLineSpacing.wdLineSpaceMultiple }, { "LineSpacing", 12.95f },
             { "FirstLineIndent", 0f }, { "LeftIndent", 0f }, { "RightIndent", 0f },
+            { "DoubleStrikeThrough", 0 }, { "Subscript", 0 }, { "Superscript", 0 }, { "AllCaps", 0 },
+            { "SmallCaps", 0 }, { "Emboss", 0 }, { "Engrave", 0 }, { "Hidden", 0 },
+            { "Spacing", 0f }, { "Position", 0 }, { "Scaling", 100 }, { "Kerning", 0f },
+            { "KeepWithNext", 0 }, { "KeepTogether", 0 }, { "PageBreakBefore", 0 }, { "WidowControl", -1 },
         };
 
         public static readonly Fmt Plain = new Fmt(new Dictionary<string, object>());
@@ -208,6 +239,10 @@ namespace OfficeStandIns
         public float BottomMargin { get; set; } = 72f;
         public float LeftMargin { get; set; } = 72f;
         public float RightMargin { get; set; } = 72f;
+        public int MirrorMargins { get; set; }
+        public float Gutter { get; set; }
+        public int GutterPos { get; set; }            // wdGutterPosLeft 0, Top 1, Right 2
+        public int VerticalAlignment { get; set; }    // wdAlignVerticalTop 0, Center 1, Justify 2, Bottom 3
 
         /// <summary>wdOrientPortrait 0, wdOrientLandscape 1; turning the page swaps its sides.</summary>
         public int Orientation

@@ -56,6 +56,40 @@ namespace OfficeStandIns
             set { Doc.CharApply(Start, End, "Highlight", (int)value); }
         }
 
+        /// <summary>WdCharacterCase: 0 lower, 1 upper, 2 each word capitalised, 4 sentence case, 5 toggled.</summary>
+        public int Case
+        {
+            set
+            {
+                string t = Text;
+                char[] c = t.ToCharArray();
+                bool start = true;   // at a word start (2) or a sentence start (4)
+                for (int i = 0; i < c.Length; i++)
+                {
+                    char ch = t[i];
+                    switch (value)
+                    {
+                        case 0: c[i] = char.ToLowerInvariant(ch); break;
+                        case 1: c[i] = char.ToUpperInvariant(ch); break;
+                        case 5: c[i] = char.IsUpper(ch) ? char.ToLowerInvariant(ch) : char.ToUpperInvariant(ch); break;
+                        case 2: case 4:
+                            c[i] = start && char.IsLetter(ch) ? char.ToUpperInvariant(ch) : char.ToLowerInvariant(ch);
+                            if (char.IsLetter(ch)) start = false;
+                            else if (value == 2 ? char.IsWhiteSpace(ch) : ".!?".IndexOf(ch) >= 0) start = true;
+                            break;
+                        default: throw new ArgumentOutOfRangeException("Case");
+                    }
+                }
+                Doc.Overwrite(Start, new string(c));
+            }
+        }
+
+        /// <summary>Sorts the paragraphs the range touches by their text (SortOrder 1 = descending).</summary>
+        public void Sort(object ExcludeHeader = null, object FieldNumber = null, object SortFieldType = null, object SortOrder = null)
+        {
+            Doc.SortParas(Start, End, SortOrder != null && Convert.ToInt32(SortOrder) == 1);
+        }
+
         public int Delete(object Unit = null, object Count = null)
         {
             int n = End - Start;
@@ -74,11 +108,27 @@ namespace OfficeStandIns
         private object Get(string key) { return _r.Doc.CharCommon(_r.Start, _r.End, key); }
         private int Int(string key) { object v = Get(key); return v == null ? WordDocument.Undefined : (int)v; }
         private void Put(string key, object v) { _r.Doc.CharApply(_r.Start, _r.End, key, v); }
+        private float Flt(string key) { object v = Get(key); return v == null ? WordDocument.Undefined : (float)v; }
         private static int Tri(int v) { return v != 0 ? -1 : 0; }   // true, 1 and -1 all read back as -1
+
+        /// <summary>Turning one of a pair on turns the other off (subscript and superscript, ...).</summary>
+        private void Either(string key, string other, int v) { Put(key, Tri(v)); if (v != 0) Put(other, 0); }
 
         public int Bold { get { return Int("Bold"); } set { Put("Bold", Tri(value)); } }
         public int Italic { get { return Int("Italic"); } set { Put("Italic", Tri(value)); } }
-        public int StrikeThrough { get { return Int("StrikeThrough"); } set { Put("StrikeThrough", Tri(value)); } }
+        public int StrikeThrough { get { return Int("StrikeThrough"); } set { Either("StrikeThrough", "DoubleStrikeThrough", value); } }
+        public int DoubleStrikeThrough { get { return Int("DoubleStrikeThrough"); } set { Either("DoubleStrikeThrough", "StrikeThrough", value); } }
+        public int Subscript { get { return Int("Subscript"); } set { Either("Subscript", "Superscript", value); } }
+        public int Superscript { get { return Int("Superscript"); } set { Either("Superscript", "Subscript", value); } }
+        public int AllCaps { get { return Int("AllCaps"); } set { Either("AllCaps", "SmallCaps", value); } }
+        public int SmallCaps { get { return Int("SmallCaps"); } set { Either("SmallCaps", "AllCaps", value); } }
+        public int Emboss { get { return Int("Emboss"); } set { Either("Emboss", "Engrave", value); } }
+        public int Engrave { get { return Int("Engrave"); } set { Either("Engrave", "Emboss", value); } }
+        public int Hidden { get { return Int("Hidden"); } set { Put("Hidden", Tri(value)); } }
+        public float Spacing { get { return Flt("Spacing"); } set { Put("Spacing", value); } }     // points, + expanded
+        public int Position { get { return Int("Position"); } set { Put("Position", value); } }    // points, + raised
+        public int Scaling { get { return Int("Scaling"); } set { Put("Scaling", value); } }       // percent
+        public float Kerning { get { return Flt("Kerning"); } set { Put("Kerning", value); } }     // from this size on
         public WdUnderline Underline { get { return (WdUnderline)Int("Underline"); } set { Put("Underline", (int)value); } }
         public WdColor Color { get { return (WdColor)Int("Color"); } set { Put("Color", (int)value); } }
         public string Name { get { return (string)Get("Name") ?? ""; } set { Put("Name", value ?? ""); } }
@@ -108,6 +158,10 @@ namespace OfficeStandIns
         public float FirstLineIndent { get { return Flt("FirstLineIndent"); } set { Put("FirstLineIndent", value); } }
         public float LeftIndent { get { return Flt("LeftIndent"); } set { Put("LeftIndent", value); } }
         public float RightIndent { get { return Flt("RightIndent"); } set { Put("RightIndent", value); } }
+        public int KeepWithNext { get { return Int("KeepWithNext"); } set { Put("KeepWithNext", value != 0 ? -1 : 0); } }
+        public int KeepTogether { get { return Int("KeepTogether"); } set { Put("KeepTogether", value != 0 ? -1 : 0); } }
+        public int PageBreakBefore { get { return Int("PageBreakBefore"); } set { Put("PageBreakBefore", value != 0 ? -1 : 0); } }
+        public int WidowControl { get { return Int("WidowControl"); } set { Put("WidowControl", value != 0 ? -1 : 0); } }
 
         /// <summary>In points; wdLineSpaceMultiple counts 12 points a line.</summary>
         public float LineSpacing { get { return Flt("LineSpacing"); } set { Put("LineSpacing", value); } }

@@ -59,6 +59,19 @@ namespace ObdeLor.OfficeTrainer.Tests
                 Spec("symbol_inserted", 3, "", "©"),
                 Spec("page_orientation", 0, "", "landscape"), Spec("page_margin", 0, "", "narrow"),
                 Spec("margin_top", 0, "", "1.5"), Spec("page_size", 0, "", "a4"),
+                Spec("double_strike_phrase", 1, "office", ""), Spec("subscript_phrase", 2, "daily", ""),
+                Spec("superscript_phrase", 3, "tone", ""), Spec("all_caps_phrase", 1, "student", ""),
+                Spec("small_caps_phrase", 2, "accuracy", ""), Spec("emboss_phrase", 3, "clear", ""),
+                Spec("engrave_phrase", 1, "help", ""), Spec("hidden_phrase", 2, "improve", ""),
+                Spec("char_spacing_phrase", 3, "subject", "expanded_2"), Spec("char_position_phrase", 1, "every", "raised_3"),
+                Spec("text_scale_phrase", 2, "with", "150%"), Spec("kerning_phrase", 3, "polite", "12"),
+                Spec("case_phrase", 3, "good letter", "title"), Spec("case_para", 2, "", "lower"),
+                Spec("case_phrase", 1, "skills", "upper"), Spec("case_phrase", 3, "clear subject", "sentence"),
+                Spec("keep_with_next_para", 1, "", ""), Spec("keep_lines_together_para", 2, "", ""),
+                Spec("page_break_before_para", 3, "", ""), Spec("track_changes_on", 0, "", ""),
+                Spec("hyphenation_on", 0, "", ""), Spec("page_vertical_align", 0, "", "center"),
+                Spec("gutter_margin", 0, "", "0.5|top"), Spec("page_margin", 0, "", "mirrored"),
+                Spec("paras_sorted", 1, "", "3"), Spec("paras_sorted", 1, "", "3:desc"),
             };
             foreach (QuestionSpec s in specs)
             {
