@@ -28,16 +28,17 @@ namespace OfficeStandIns
         public int Hwnd { get { return 0; } }
         public bool Visible { get; set; }
         public bool DisplayAlerts { get; set; } = true;
-        public bool ScreenUpdating { get; set; } = true;
         public int WindowState { get; set; } = -4143;
         public double Left { get; set; }
         public double Top { get; set; }
         public double Width { get; set; } = 800;
         public double Height { get; set; } = 600;
 
-        public ExcelWorkbook ActiveWorkbook { get { return Workbooks.Active; } }
-        public ExcelWorksheet ActiveSheet { get { return ActiveWorkbook?.ActiveSheet; } }
-        public ExcelWindow ActiveWindow { get { return ActiveWorkbook?.Window; } }
+        public ExcelWorksheet ActiveSheet { get { return Workbooks.Active?.ActiveSheet; } }
+        public ExcelWindow ActiveWindow { get { return Workbooks.Active?.Window; } }
+
+        /// <summary>There is no window to bring forward.</summary>
+        public void Activate() { }
 
         public void Quit()
         {
@@ -54,7 +55,6 @@ namespace OfficeStandIns
 
         internal ExcelWorkbooks(ExcelApplication app) { _app = app; }
 
-        public int Count { get { return List.Count; } }
         public ExcelWorkbook Item(object index) { return List[Convert.ToInt32(index) - 1]; }
 
         public ExcelWorkbook Add(object template = null)
@@ -76,7 +76,7 @@ namespace OfficeStandIns
             Application = app;
             Name = name;
             Worksheets = new ExcelSheets(this);
-            Active = Worksheets.Add();      // a new workbook has one sheet, as Excel 2013 on
+            Active = Worksheets.Add();      // a new workbook has one sheet, as from Excel 2013
             Window = new ExcelWindow();
             Saved = true;
         }
@@ -85,13 +85,12 @@ namespace OfficeStandIns
         public ExcelApplication Parent { get { return Application; } }
         public string Name { get; }
         public ExcelSheets Worksheets { get; }
-        public ExcelSheets Sheets { get { return Worksheets; } }
         public ExcelWorksheet ActiveSheet { get { return Active; } }
         public ExcelStyles Styles { get { return StyleList; } }
         public bool Saved { get; set; }
         internal ExcelWindow Window { get; }
 
-        public void Activate() { Application.Workbooks.Active = this; }
+        internal void Activate() { Application.Workbooks.Active = this; }
 
         public void Close(object saveChanges = null)
         {
@@ -156,8 +155,6 @@ namespace OfficeStandIns
             new ExcelStyle("Currency [0]", "_ \"₹\"* #,##0_ ;_ \"₹\"* -#,##0_ ;_ \"₹\"* \"-\"_ ;_ @_ "),
             new ExcelStyle("Percent", "0%")
         };
-
-        public int Count { get { return List.Count; } }
 
         public ExcelStyle Item(object index)
         {

@@ -20,11 +20,6 @@ namespace OfficeStandIns
 
         internal ExcelRange(ExcelWorksheet ws, XRect rect, int kind) { Sheet = ws; Rect = rect; _kind = kind; }
 
-        public ExcelApplication Application { get { return Sheet.Application; } }
-        public ExcelWorksheet Worksheet { get { return Sheet; } }
-        public ExcelWorksheet Parent { get { return Sheet; } }
-        public int Row { get { return Rect.R1; } }
-        public int Column { get { return Rect.C1; } }
         public string Address { get { return Rect.Address; } }
         public long Count { get { return _kind == 1 ? Rect.Rows : _kind == 2 ? Rect.Cols : Rect.Area; } }
 
@@ -69,7 +64,6 @@ namespace OfficeStandIns
         public ExcelBorders Borders { get { return new ExcelBorders(this); } }
 
         public void Select() { Sheet.Activate(); }
-        public void Activate() { Sheet.Activate(); }
 
         // ------------------------------------------------------------------ content
 
@@ -78,8 +72,6 @@ namespace OfficeStandIns
             get { return Common(c => ExcelCalc.Raw(ExcelCalc.Value(Sheet, c))); }
             set { Each(c => Put(c, value)); }
         }
-
-        public object Value { get { return Value2; } set { Value2 = value; } }
 
         /// <summary>"=..." for a formula, else the constant as text.</summary>
         public object Formula
@@ -405,8 +397,6 @@ namespace OfficeStandIns
         readonly ExcelRange _r;
         internal ExcelBorders(ExcelRange r) { _r = r; }
 
-        public int Count { get { return 6; } }
-
         /// <summary>7 left, 8 top, 9 bottom, 10 right, 11 inside vertical, 12 inside horizontal.</summary>
         public ExcelBorder Item(object index)
         {
@@ -418,7 +408,6 @@ namespace OfficeStandIns
         // Setting these on the collection sets every edge, the inside ones too.
         public object LineStyle { set { for (int i = 7; i <= 12; i++) Item(i).LineStyle = value; } }
         public object Weight { set { for (int i = 7; i <= 12; i++) Item(i).Weight = value; } }
-        public object Color { set { for (int i = 7; i <= 12; i++) Item(i).Color = value; } }
     }
 
     /// <summary>One edge of a range. Neighbouring cells share an edge, so a cell's right border is the

@@ -24,7 +24,6 @@ namespace OfficeStandIns
         public string Name { get; set; }
         public ExcelApplication Application { get { return Book.Application; } }
         public ExcelWorkbook Parent { get { return Book; } }
-        public int Index { get { return Book.Worksheets.List.IndexOf(this) + 1; } }
         public int Visible { get; set; } = -1;
         public ExcelPageSetup PageSetup { get; } = new ExcelPageSetup();
         public ExcelTab Tab { get; } = new ExcelTab();
@@ -45,7 +44,6 @@ namespace OfficeStandIns
         public ExcelRange UsedRange { get { return new ExcelRange(this, Used() ?? new XRect(1, 1, 1, 1), 0); } }
 
         public void Activate() { Book.Active = this; Book.Activate(); }
-        public void Select() { Activate(); }
 
         public void Delete()
         {
