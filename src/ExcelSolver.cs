@@ -163,7 +163,7 @@ namespace ObdeLor.OfficeTrainer
         {
             string k = GradeKit.Key(v);
             if (k == "none" || k == "no_fill" || k == "automatic" || k == "auto")
-            { Put(o, "ColorIndex", fill ? -4142 : -4105); return; }
+            { Put(o, fill ? "Pattern" : "ColorIndex", fill ? -4142 : -4105); return; }
             int tc; double tint;
             if (GradeKit.ParseTheme(v, out tc, out tint))
             {
@@ -380,11 +380,9 @@ namespace ObdeLor.OfficeTrainer
                             if (o != s && String.Equals((o.phrase ?? "").Trim(), addr, StringComparison.OrdinalIgnoreCase)
                                 && (ct == "cell_display" || (o.check_type ?? "").Trim().StartsWith("cell_formula")))
                                 return;
-                        object rng = Rng(ws, addr);
+                        // Shown text is typed as text ('07 stays 07), so Excel keeps it as it is.
                         double d = GradeKit.ParseD(v, double.NaN);
-                        // Shown text is typed as text, so Excel keeps it as it is.
-                        if (ct == "cell_display") Put(rng, "NumberFormat", "@");
-                        Put(rng, "Value2", ct == "cell_value" && !double.IsNaN(d) ? (object)d : v);
+                        Put(Rng(ws, addr), "Value2", ct == "cell_display" ? "'" + v : double.IsNaN(d) ? (object)v : d);
                     }
                     break;
                 case "cell_formula":
