@@ -492,6 +492,42 @@ namespace ObdeLor.OfficeTrainer
                     }
                     break;
 
+                /* ──────────── Data and review ──────────── */
+                case "autofilter_added":
+                    // AutoFilter() with no criteria switches the arrows on, or off when they are on.
+                    if (!GradeKit.Tri(GradeKit.G(ws, "AutoFilterMode")))
+                        GradeKit.C(addr == "" ? GradeKit.G(ws, "UsedRange") : Rng(ws, addr), "AutoFilter");
+                    break;
+                case "named_range_added":
+                    {
+                        // "Name=Ref", or a name alone for the spec's range (the used range without one).
+                        int eq = v.IndexOf('=');
+                        string name = eq > 0 ? v.Substring(0, eq).Trim() : v == "" ? "Data" : v;
+                        string refers = eq > 0 ? v.Substring(eq + 1).Trim()
+                            : GradeKit.Str(GradeKit.G(addr == "" ? GradeKit.G(ws, "UsedRange") : Rng(ws, addr), "Address"));
+                        if (GradeKit.C(GradeKit.G(wb, "Names"), "Add", name, "=" + refers.TrimStart('=')) == null)
+                            throw new SolveSkip("name '" + name + "' nahi bana");
+                    }
+                    break;
+                case "cell_comment_added":
+                    {
+                        // The grader reads the first cell's comment; one already there is replaced.
+                        object cell = GradeKit.I(GradeKit.G(Rng(ws, addr), "Cells"), 1);
+                        GradeKit.C(GradeKit.G(cell, "Comment"), "Delete");
+                        if (GradeKit.C(cell, "AddComment", v == "" ? "Comment" : v) == null)
+                            throw new SolveSkip("comment nahi bana");
+                    }
+                    break;
+                case "cell_locked":
+                case "sheet_protected":
+                    if (ct == "cell_locked") Put(Rng(ws, addr), "Locked", true);
+                    GradeKit.C(ws, "Protect");
+                    break;
+                case "workbook_protected":
+                    // No password; the structure (the order of the sheets) is protected.
+                    GradeKit.C(wb, "Protect", "", true);
+                    break;
+
                 default:
                     if (Array.IndexOf(MANUAL, ct) >= 0)
                         throw new SolveSkip("[" + ct + "] Self-Test ise khud nahi kar sakta");
@@ -502,11 +538,9 @@ namespace ObdeLor.OfficeTrainer
         /// <summary>Check types the grader knows that the Self-Test leaves to a person.</summary>
         static readonly string[] MANUAL =
         {
-            "autofilter_added", "filter_applied", "chart_added", "chart_type", "chart_title_set", "chart_legend",
-            "chart_data_labels", "chart_axis_title", "chart_moved_sheet", "named_range_added", "sort_applied",
-            "data_validation_added", "subtotal_added", "pivot_added", "table_format_added", "table_total_row",
-            "sheet_protected", "workbook_protected", "cell_comment_added", "cell_hyperlink_added", "cell_locked",
-            "cell_conditional_format", "conditional_format_added", "cell_data_bar", "cell_color_scale",
+            "filter_applied", "chart_added", "chart_type", "chart_title_set", "chart_legend", "chart_data_labels",
+            "chart_axis_title", "chart_moved_sheet", "sort_applied", "data_validation_added", "subtotal_added",
+            "pivot_added", "table_format_added", "table_total_row", "cell_hyperlink_added", "cell_conditional_format", "conditional_format_added", "cell_data_bar", "cell_color_scale",
             "cell_icon_set", "cf_rule", "cell_validation", "sort_by",
         };
     }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 
 namespace OfficeStandIns
 {
@@ -89,6 +90,11 @@ namespace OfficeStandIns
         public ExcelStyles Styles { get { return StyleList; } }
         public bool Saved { get; set; }
         internal ExcelWindow Window { get; }
+        public ExcelNames Names { get; } = new ExcelNames();
+
+        /// <summary>Review > Protect Workbook; only the structure is kept here.</summary>
+        public bool ProtectStructure { get; private set; }
+        public void Protect(object password = null, object structure = null) { ProtectStructure = !XCell.Missing(structure) && XCell.Bool(structure); }
 
         internal void Activate() { Application.Workbooks.Active = this; }
 
@@ -130,6 +136,33 @@ namespace OfficeStandIns
             _wb.Active = ws;
             return ws;
         }
+    }
+
+    /// <summary>Formulas > Define Name: the workbook's names and what they refer to.</summary>
+    [DefaultMember("Item")]
+    public class ExcelNames
+    {
+        readonly List<ExcelName> _list = new List<ExcelName>();
+
+        public int Count { get { return _list.Count; } }
+        public ExcelName Item(object index) { return _list[Convert.ToInt32(index) - 1]; }
+
+        /// <summary>A name that looks like a cell or holds a space is refused; one given again is redefined.</summary>
+        public ExcelName Add(object name, object refersTo)
+        {
+            string nm = Convert.ToString(name);
+            if (!Regex.IsMatch(nm, @"^[A-Za-z_\\][\w.]*$") || Regex.IsMatch(nm, @"^[A-Za-z]{1,3}\d+$")) throw new ArgumentException("bad name " + nm);
+            _list.RemoveAll(x => string.Equals(x.Name, nm, StringComparison.OrdinalIgnoreCase));
+            var n = new ExcelName { Name = nm, RefersTo = "=" + Convert.ToString(refersTo).TrimStart('=') };
+            _list.Add(n);
+            return n;
+        }
+    }
+
+    public class ExcelName
+    {
+        public string Name { get; internal set; }
+        public string RefersTo { get; internal set; }
     }
 
     public class ExcelWindow

@@ -65,6 +65,23 @@ namespace OfficeStandIns
 
         public void Select() { Sheet.Activate(); }
 
+        /// <summary>With no criteria: the filter arrows on, or off again, as Data > Filter.</summary>
+        public object AutoFilter() { Sheet.AutoFilterMode = !Sheet.AutoFilterMode; return true; }
+
+        /// <summary>The top-left cell's comment (a note), or null.</summary>
+        public ExcelComment Comment
+        {
+            get { var c = Sheet.Cell(Rect.R1, Rect.C1, false); return c == null || c.Note == null ? null : new ExcelComment(c); }
+        }
+
+        public ExcelComment AddComment(object text = null)
+        {
+            var c = Sheet.Cell(Rect.R1, Rect.C1, true);
+            if (c.Note != null) throw new InvalidOperationException("the cell has a comment");
+            c.Note = XCell.Missing(text) ? "" : Convert.ToString(text);
+            return new ExcelComment(c);
+        }
+
         // ------------------------------------------------------------------ content
 
         public object Value2
@@ -476,5 +493,14 @@ namespace OfficeStandIns
         }
 
         public object ColorIndex { get { return Same(e => e.Color.HasValue ? XlPalette.Nearest(e.Color.Value) : -4105); } }
+    }
+
+    public class ExcelComment
+    {
+        readonly XCell _c;
+        internal ExcelComment(XCell c) { _c = c; }
+
+        public string Text() { return _c.Note; }
+        public void Delete() { _c.Note = null; }
     }
 }

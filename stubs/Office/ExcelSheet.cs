@@ -28,6 +28,13 @@ namespace OfficeStandIns
         public ExcelPageSetup PageSetup { get; } = new ExcelPageSetup();
         public ExcelTab Tab { get; } = new ExcelTab();
 
+        /// <summary>Review > Protect Sheet: its locked cells are then locked.</summary>
+        public bool ProtectContents { get; private set; }
+        public void Protect(object password = null) { ProtectContents = true; }
+
+        /// <summary>Data > Filter: the filter arrows are on (Range.AutoFilter switches them).</summary>
+        public bool AutoFilterMode { get; internal set; }
+
         /// <summary>Range("A1"), Range("A1:C3"), Range("$A$1"), Range("A:A"), or two corners.</summary>
         public ExcelRange Range(object cell1, object cell2 = null)
         {
@@ -106,7 +113,7 @@ namespace OfficeStandIns
         public string NumberFormat = "General", Style = "Normal";
         public int HAlign = 1, VAlign = -4107, Indent, Orientation = -4128, Underline = -4142, Pattern = -4142;
         public bool Wrap, Shrink, Locked = true, Bold, Italic, Strike, Sup, Sub;
-        public string FontName;
+        public string FontName, Note;
         public double? FontSize, FontColor, Fill;
 
         public bool Empty { get { return Value == null && Formula == null; } }

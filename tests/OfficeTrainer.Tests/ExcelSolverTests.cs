@@ -29,6 +29,7 @@ namespace ObdeLor.OfficeTrainer.Tests
             object app, wb, ws = NewSheet(out app, out wb);
             OfficeLate.Call(OfficeLate.Call(ws, "Range", "K1:L1"), "Merge");
             OfficeLate.Set(OfficeLate.Get(OfficeLate.Call(ws, "Range", "A1"), "EntireColumn"), "ColumnWidth", 40);
+            OfficeLate.Set(OfficeLate.Call(ws, "Range", "G31"), "Locked", false);
             Specs = new List<QuestionSpec>();
             Q("sheet_name", "", "Marks"); Q("sheet_tab_color", "", "red"); Q("sheet_added", "", "");
             Q("sheet_hidden", "", "Old"); Q("freeze_panes", "", "B3"); Q("gridlines_off", "", "");
@@ -53,7 +54,9 @@ namespace ObdeLor.OfficeTrainer.Tests
             Q("cell_align", "A1:C1", "center"); Q("cell_valign", "G24", "top"); Q("cell_wrap", "G25", "");
             Q("cell_shrink", "G26", ""); Q("cell_indent", "G27", "2"); Q("cell_orientation", "G28", "up");
             Q("merge_cells", "H1:I1", ""); Q("merge_center", "H2:I2", ""); Q("merge_across", "H3:I4", "");
-            Q("unmerge", "K1:L1", ""); Q("cell_unlocked", "G29", "");
+            Q("unmerge", "K1:L1", ""); Q("cell_unlocked", "G29", ""); Q("autofilter_added", "A1:C5", "");
+            Q("named_range_added", "", "Marks=B2:B5"); Q("cell_comment_added", "G30", "Check");
+            Q("workbook_protected", "", ""); Q("sheet_protected", "", ""); Q("cell_locked", "G31", "");
 
             var wrong = new List<string>();
             foreach (var q in ExcelDynamicGrader.Build(Specs))
