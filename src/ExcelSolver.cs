@@ -100,12 +100,12 @@ namespace ObdeLor.OfficeTrainer
         public static string Apply(object app, object wb, object ws, ExcelDynamicGrader.ExcelQuestion q)
         {
             // Each spec is applied in list order and on its own; a failure is recorded and the
-            // next spec still runs.
+            // next spec still runs. A step not made is tagged with its check type.
             List<string> failed = new List<string>();
             foreach (QuestionSpec s in q.Specs)
             {
                 try { One(app, wb, ws, q.Specs, s); }
-                catch (SolveSkip sk) { failed.Add(sk.Message); }
+                catch (SolveSkip sk) { failed.Add(sk.Message.StartsWith("✗") ? sk.Message : "[" + s.check_type + "] " + sk.Message); }
                 catch (Exception ex)
                 {
                     failed.Add("[" + s.check_type + "] " + ex.GetType().Name + ": " + ex.Message);
@@ -530,7 +530,7 @@ namespace ObdeLor.OfficeTrainer
 
                 default:
                     if (Array.IndexOf(MANUAL, ct) >= 0)
-                        throw new SolveSkip("[" + ct + "] Self-Test ise khud nahi kar sakta");
+                        throw new SolveSkip("Self-Test ise khud nahi kar sakta");
                     throw new SolveSkip("✗ check_type '" + ct + "' grader ko nahi pata");
             }
         }

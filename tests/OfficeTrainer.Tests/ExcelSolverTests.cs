@@ -75,15 +75,16 @@ namespace ObdeLor.OfficeTrainer.Tests
             object app, wb, ws = NewSheet(out app, out wb);
             Specs = new List<QuestionSpec>();
             Q("cell_sparkle", "A1", ""); Q("cell_border_edge", "A1", "zigzag"); Q("cell_fill", "", "red");
-            Q("cell_formula_absolute", "A1", ""); Q("chart_added", "", "");
+            Q("cell_formula_absolute", "A1", ""); Q("chart_added", "", ""); Q("font_size_cell", "A4", "500");
             Q("cell_bold", "A1", ""); Q("cell_fill", "A2", "ultraviolet", null, true); Q("cell_size", "A3", "", null, true);
             var qs = ExcelDynamicGrader.Build(Specs);
             string[] got = new string[qs.Count];
             for (int i = 0; i < qs.Count; i++) got[i] = ExcelSolver.Apply(app, wb, ws, qs[i]) ?? "";
             for (int i = 0; i < 4; i++) Assert.StartsWith("✗", got[i]);
             Assert.StartsWith("[chart_added]", got[4]);
+            Assert.StartsWith("[font_size_cell] Size", got[5]);     // Excel refuses fonts above 409
             // every spec of a question is tried: the bold is made, both faults are reported
-            string[] parts = got[5].Split(new[] { " ; " }, System.StringSplitOptions.None);
+            string[] parts = got[6].Split(new[] { " ; " }, System.StringSplitOptions.None);
             Assert.Equal(2, parts.Length);
             Assert.All(parts, m => Assert.StartsWith("✗", m));
             Assert.True(GradeKit.Tri(OfficeLate.GetPath(OfficeLate.Call(ws, "Range", "A1"), "Font", "Bold")));
