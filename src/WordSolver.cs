@@ -97,11 +97,12 @@ namespace ObdeLor.OfficeTrainer
                                    out string applyNote)
         {
             // Specs run in list order, each on its own: a failure is recorded and the next runs.
+            // A step not made is tagged with its check type.
             List<string> failed = new List<string>(), notes = new List<string>();
             foreach (QuestionSpec s in specs)
             {
                 try { One(doc, s, kruti, notes); }
-                catch (SolveSkip sk) { failed.Add(sk.Message); }
+                catch (SolveSkip sk) { failed.Add(sk.Message.StartsWith("✗") ? sk.Message : "[" + s.check_type + "] " + sk.Message); }
                 catch (Exception ex)
                 {
                     failed.Add("[" + s.check_type + "] " + ex.GetType().Name + ": " + ex.Message);
@@ -499,7 +500,7 @@ namespace ObdeLor.OfficeTrainer
                     List<CheckOutcome> o = DynamicGrader.OutcomesOf(q);
                     if (o != null && o.Count > 0 && (o[0].Note ?? "").Contains("UNKNOWN check_type"))
                         throw new SolveSkip("✗ check_type '" + ct + "' grader ko nahi pata");
-                    throw new SolveSkip("[" + ct + "] Self-Test ise khud nahi kar sakta");
+                    throw new SolveSkip("Self-Test ise khud nahi kar sakta");
             }
         }
     }

@@ -114,7 +114,7 @@ namespace ObdeLor.OfficeTrainer.Tests
             Assert.StartsWith("✗", Solve(app, doc, Spec("align_para", 9, "", "center"), out note));
             Assert.StartsWith("✗", Solve(app, doc, Spec("blink_phrase", 1, "office", ""), out note));
             string skip = Solve(app, doc, Spec("table_added", 0, "", "3x2"), out note);
-            Assert.False(skip.StartsWith("✗"), skip);
+            Assert.StartsWith("[table_added] ", skip);   // a step left to a person, not a faulty question
 
             // several specs: each is tried, the failures are joined
             string both = WordSolver.Apply(app, doc, false, new List<QuestionSpec>
