@@ -80,6 +80,9 @@ namespace ObdeLor.OfficeTrainer
             /// live report.
             /// </summary>
             public double PassMarks = 9;
+            public double[][] Scheme;                  // is hisse ki anka yojana (null = chalu ResultForm.Scheme)
+            public bool Partial;
+            public double Negative;
         }
 
         /// <summary>
@@ -105,6 +108,18 @@ namespace ObdeLor.OfficeTrainer
             public LiveApi.Marks Marks = new LiveApi.Marks();
             public string HindiTitle = "";
             public string EnglishTitle = "";
+            public bool HasPpt;                        // sirf apna (custom) test
+            public Data Ppt;
+            public string ExamCode, ExamName;
+            // Apne test me exam ke apne max / pass anka (0 max = 25).
+            public double MaxHi, MaxEn, MaxWord, MaxExcel, MaxPpt;
+            public double PassHi, PassEn, PassWord, PassExcel, PassPpt;
+
+            public double MaxTotal()
+            {
+                Func<bool, double, double> m = (has, max) => has ? (max > 0 ? max : 25) : 0;
+                return m(HasHindi, MaxHi) + m(HasEnglish, MaxEn) + m(HasWord, MaxWord) + m(HasExcel, MaxExcel) + m(HasPpt, MaxPpt);
+            }
         }
 
         /// <summary>
@@ -161,7 +176,7 @@ namespace ObdeLor.OfficeTrainer
         /// <summary>
         /// Time taken, from start to submit, with the limit appended when it is known.
         /// </summary>
-        private static string Used(ResultDetails d)
+        internal static string Used(ResultDetails d)
         {
             string limit = d.LimitMinutes > 0
                 ? "  (कुल समय " + d.LimitMinutes + " मिनट)" : "";
@@ -921,7 +936,7 @@ namespace ObdeLor.OfficeTrainer
                 {
                     // MarksFor is passed the 1-based question number.
                     max += _d.MarksFor(i + 1);
-                    got += ResultForm.Earned(i + 1, _d.Results[i], ResultForm.OutsOf(det, i));
+                    got += Earned(i + 1, _d.Results[i], ResultForm.OutsOf(det, i));
                     if (_d.Results[i]) right++;
                 }
                 // A negative total is shown as 0. The pass check below uses the clamped value.
@@ -959,7 +974,7 @@ namespace ObdeLor.OfficeTrainer
                 foreach (string tip in Tips(det, areas, pass, right, total)) Bullet(tip);
                 _y += 6;
                 Text("ध्यान दें: एक प्रश्न में दो या तीन काम हों तो सभी सही होने पर ही उस प्रश्न के अंक मिलते हैं। " +
-                     ResultForm.SchemeText + "; पास होने के लिए " + _d.PassMarks.ToString("0.#") + " अंक चाहिए।",
+                     (_d.Scheme != null ? ResultForm.SchemeTextOf(_d.Scheme) : ResultForm.SchemeText) + "; पास होने के लिए " + _d.PassMarks.ToString("0.#") + " अंक चाहिए।",
                      FSmall, Muted, M, Width, 10);
 
                 // The question cards start on a fresh page unless most of this one is still free.
@@ -1029,14 +1044,14 @@ namespace ObdeLor.OfficeTrainer
             private void SectionTable(int total)
             {
                 List<string[]> rows = new List<string[]>();
-                double[][] scheme = ResultForm.Scheme;
+                double[][] scheme = _d.Scheme ?? ResultForm.Scheme;
                 int[][] ranges = new int[scheme.Length][];
                 string[] labels = new string[scheme.Length];
                 for (int s = 0; s < scheme.Length; s++)
                 {
                     // The last band is open-ended and takes every remaining question.
                     ranges[s] = new[] { (int)scheme[s][0], s == scheme.Length - 1 ? int.MaxValue : (int)scheme[s][1] };
-                    labels[s] = ResultForm.SchemeLabel(s) + "  (हर प्रश्न " + scheme[s][2].ToString("0.##") + " अंक)";
+                    labels[s] = ResultForm.SchemeLabel(s, scheme) + "  (हर प्रश्न " + scheme[s][2].ToString("0.##") + " अंक)";
                 }
                 for (int s = 0; s < scheme.Length; s++)
                 {
@@ -1048,13 +1063,23 @@ namespace ObdeLor.OfficeTrainer
                     {
                         max += _d.MarksFor(q);
                         count++;
-                        got += ResultForm.Earned(q, _d.Results[q - 1], ResultForm.OutsOf(_d.Details, q - 1));
+                        got += Earned(q, _d.Results[q - 1], ResultForm.OutsOf(_d.Details, q - 1));
                         if (_d.Results[q - 1]) right++;
                     }
                     if (count == 0) continue;
                     rows.Add(new[] { labels[s], right + " / " + count, got.ToString("0.#") + " / " + max.ToString("0.#") });
                 }
                 Table(new[] { "हिस्सा", "सही प्रश्न", "अंक" }, new[] { 0.5, 0.25, 0.25 }, rows, null);
+            }
+
+            /// <summary>
+            /// A part that carries its own scheme (live report) is marked by it, else by the
+            /// current ResultForm scheme.
+            /// </summary>
+            private double Earned(int q, bool ok, List<CheckOutcome> outs)
+            {
+                return _d.Scheme == null ? ResultForm.Earned(q, ok, outs)
+                    : ResultForm.Earned(_d.MarksFor(q), ok, outs, _d.Partial, _d.Negative);
             }
 
             /// <summary>
@@ -1302,7 +1327,7 @@ namespace ObdeLor.OfficeTrainer
                      TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
                 // The mark shown comes from the per-check outcomes, so a question can show partial
                 // marks.
-                string verdict = (ok ? "सही ✔   " : "गलत ✘   ") + ResultForm.Earned(i + 1, ok, outs).ToString("0.##") +
+                string verdict = (ok ? "सही ✔   " : "गलत ✘   ") + Earned(i + 1, ok, outs).ToString("0.##") +
                                  " / " + marks.ToString("0.#") + " अंक";
                 Draw(_g, verdict, FBodyB, ok ? Ok : Bad,
                      new Rectangle(pill.Right + 16, top + 12, inner - pill.Width - 16, pillH), TextFormatFlags.VerticalCenter);
@@ -1341,6 +1366,8 @@ namespace ObdeLor.OfficeTrainer
                     EffSection("MS Word Efficiency — Analysis", _live.Word);
                 if (_live.HasExcel && Usable(_live.Excel))
                     EffSection("MS Excel Efficiency — Analysis", _live.Excel);
+                if (_live.HasPpt && Usable(_live.Ppt))
+                    EffSection("MS PowerPoint Efficiency — Analysis", _live.Ppt);
                 FinishPage();
             }
 
@@ -1363,20 +1390,25 @@ namespace ObdeLor.OfficeTrainer
                 info.Add(new[] { "Roll No", _live.Roll ?? "" });
                 info.Add(new[] { "टेस्ट", _live.TestTitle ?? "" });
                 info.Add(new[] { "तारीख", _live.At.ToString("dd MMMM yyyy, dddd  ·  hh:mm tt", CultureInfo.InvariantCulture) });
+                if (_live.Custom && !string.IsNullOrEmpty(_live.ExamName)) info.Add(new[] { "Exam", _live.ExamName });
                 if (_live.Rank > 0) info.Add(new[] { "Rank", _live.Rank + "  (result भेजते समय तक की)" });
                 InfoTable(info);
                 _y += 14;
 
                 List<PartInfo> parts = Parts();
                 int inTest = 0, passed = 0;
+                double maxAll = 0;
+                List<string> passLine = new List<string>();
                 foreach (PartInfo p in parts)
                 {
                     if (!p.InTest) continue;
                     inTest++;
-                    if (p.Marks >= PartPass) passed++;
+                    maxAll += p.Max;
+                    passLine.Add(p.Name + " " + p.Pass.ToString("0.##"));
+                    if (p.Marks >= p.Pass) passed++;
                 }
-                // The maximum is 25 for each part in the test. For example, three parts give 75.
-                TotalBox(marks.Total, inTest * PartMax, passed, inTest);
+                // The maximum is each part's own (25 in a live test). For example, three parts give 75.
+                TotalBox(marks.Total, maxAll, passed, inTest);
                 _y += 20;
 
                 Heading("हिस्सेवार अंक");
@@ -1390,22 +1422,23 @@ namespace ObdeLor.OfficeTrainer
                         colors.Add(Muted);
                         continue;
                     }
-                    bool pass = p.Marks >= PartPass;
-                    rows.Add(new[] { p.Name, p.Marks.ToString("0.##") + " / 25", p.Summary, pass ? "✔ पास" : "✘ पास नहीं" });
+                    bool pass = p.Marks >= p.Pass;
+                    rows.Add(new[] { p.Name, p.Marks.ToString("0.##") + " / " + p.Max.ToString("0.##"), p.Summary, pass ? "✔ पास" : "✘ पास नहीं" });
                     colors.Add(pass ? Ok : Bad);
                 }
                 Table(new[] { "हिस्सा", "अंक", "मुख्य बात", "स्थिति" }, new[] { 0.25, 0.15, 0.42, 0.18 }, rows, colors);
-                Text("हर हिस्सा 25 अंक का है, हर हिस्से में पास होने के लिए 9 अंक चाहिए।", FSmall, Muted, M, Width, 10);
+                Text(_live.Custom ? "पास होने के लिए अंक: " + string.Join("  ·  ", passLine.ToArray()) + "।"
+                     : "हर हिस्सा 25 अंक का है, हर हिस्से में पास होने के लिए 9 अंक चाहिए।", FSmall, Muted, M, Width, 10);
 
                 List<PartInfo> lost = new List<PartInfo>();
                 foreach (PartInfo p in parts)
-                    if (p.InTest && PartMax - p.Marks > 0.01) lost.Add(p);
+                    if (p.InTest && p.Max - p.Marks > 0.01) lost.Add(p);
                 lost.Sort((a, b) => a.Marks.CompareTo(b.Marks));
                 Heading("सबसे पहले किस पर ध्यान दें");
                 if (lost.Count == 0)
                     Bullet("बहुत बढ़िया! सभी हिस्सों में पूरे अंक हैं। अब यही स्तर हर test में बनाए रखें।");
                 foreach (PartInfo p in lost)
-                    Bullet(p.Name + " — " + (PartMax - p.Marks).ToString("0.##") + " अंक कटे।  " + p.Focus);
+                    Bullet(p.Name + " — " + (p.Max - p.Marks).ToString("0.##") + " अंक कटे।  " + p.Focus);
                 _y += 6;
                 Text("आगे के पन्नों में हर हिस्से का पूरा विवरण है — typing में हर गलत शब्द (मूल शब्द और आपने क्या टाइप किया), और Word / Excel में हर प्रश्न का सही-गलत, क्या गलत हुआ और सही तरीका।",
                      FSmall, Muted, M, Width, 10);
@@ -1414,13 +1447,25 @@ namespace ObdeLor.OfficeTrainer
             private List<PartInfo> Parts()
             {
                 LiveApi.Marks marks = _live.Marks ?? new LiveApi.Marks();
-                return new List<PartInfo>
+                List<PartInfo> parts = new List<PartInfo>
                 {
-                    TypingPart("हिंदी Typing", _live.HasHindi, marks.Hi, _live.Hindi),
-                    TypingPart("English Typing", _live.HasEnglish, marks.En, _live.English),
-                    EffPart("MS Word", _live.HasWord, marks.Word, _live.Word),
-                    EffPart("MS Excel", _live.HasExcel, marks.Excel, _live.Excel)
+                    Own(TypingPart("हिंदी Typing", _live.HasHindi, marks.Hi, _live.Hindi), _live.MaxHi, _live.PassHi),
+                    Own(TypingPart("English Typing", _live.HasEnglish, marks.En, _live.English), _live.MaxEn, _live.PassEn),
+                    Own(EffPart("MS Word", _live.HasWord, marks.Word, _live.Word), _live.MaxWord, _live.PassWord),
+                    Own(EffPart("MS Excel", _live.HasExcel, marks.Excel, _live.Excel), _live.MaxExcel, _live.PassExcel)
                 };
+                if (_live.Custom || _live.HasPpt)
+                    parts.Add(Own(EffPart("MS PowerPoint", _live.HasPpt, marks.Ppt, _live.Ppt), _live.MaxPpt, _live.PassPpt));
+                return parts;
+            }
+
+            /// <summary>
+            /// A custom test's part takes the exam's own max and pass mark (a max of 0 stays 25).
+            /// </summary>
+            private PartInfo Own(PartInfo p, double max, double pass)
+            {
+                if (_live.Custom) { p.Max = max > 0 ? max : PartMax; p.Pass = pass; }
+                return p;
             }
 
             private PartInfo TypingPart(string name, bool inTest, double marks, TypingGrader.Report r)
@@ -1779,6 +1824,7 @@ namespace ObdeLor.OfficeTrainer
                 public string Name;
                 public bool InTest;
                 public double Marks;
+                public double Max = PartMax, Pass = PartPass;
                 public string Summary = "";
                 public string Focus = "";
             }
