@@ -73,5 +73,38 @@ namespace ObdeLor.OfficeTrainer.Tests
             }
             finally { ResultForm.ResetExam(); }
         }
+    
+        [Fact]
+        public void An_Excel_test_records_the_score_the_exam_scheme_gives_with_partial_marks()
+        {
+            var qs = ExcelDynamicGrader.Build(new List<QuestionSpec>
+            {
+                new QuestionSpec { q_no = 1, text = "B3 = 68", check_type = "cell_value", phrase = "B3", value1 = "68" },
+                new QuestionSpec { q_no = 2, text = "E3 total", check_type = "cell_formula_exact", phrase = "E3", value1 = "=SUM(B3:D3)" },
+                new QuestionSpec { q_no = 2, text = "E3 total", check_type = "cell_value", phrase = "E3", value1 = "198" }
+            });
+            ResultForm.UseExam(new[] { new double[] { 1, 1, 3 }, new double[] { 2, 1000, 5 } }, 4);
+            ResultForm.UseExamExtra(true, 0, true);
+            try
+            {
+                using (ExcelTestForm f = new ExcelTestForm(5, "Excel form test", new List<string>(ExcelQuestionBank.Rows), qs))
+                {
+                    f.ExerciseId = 9602;
+                    ResultForm shown = Run(f, delegate
+                    {
+                        ExcelWorksheet sh = ExcelApplication.Last.Workbooks.Item(1).Worksheets.Item(1);
+                        sh.Range("B3").Value2 = 68;
+                        sh.Range("E3").Value2 = 198;    // typed, not the formula: one check of two
+                    });
+                    f.CleanupExcel();
+                    Assert.NotNull(shown);
+                    Assert.Equal(new[] { true, false }, f.LiveResults);
+                }
+                ScoreStore.Entry e = ScoreStore.Get(9602);
+                Assert.Equal(5.5, e.last);
+                Assert.Equal(8, e.lastMax);
+            }
+            finally { ResultForm.ResetExam(); }
+        }
     }
 }
