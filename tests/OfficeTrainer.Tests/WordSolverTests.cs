@@ -1,11 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
 using Xunit;
 
 namespace ObdeLor.OfficeTrainer.Tests
 {
-    // The Self-Test's Word solver over the stand-in: each question it makes fails its grader
-    // before and passes after, as SelfTestRunner.RunWord grades it.
+    // The Self-Test over the Word stand-in: each question its solver makes fails its grader
+    // before and passes after, as SelfTestRunner.RunWord grades it; the screen runs it for the portal.
     public class WordSolverTests
     {
         static readonly string[] Passage =
@@ -121,6 +126,35 @@ namespace ObdeLor.OfficeTrainer.Tests
                 { Spec("italic_phrase", 2, "nowhere", ""), Spec("underline_phrase", 2, "accuracy", ""), Spec("table_added", 0, "", "") }, out note);
             Assert.Equal(2, both.Split(new[] { " ; " }, StringSplitOptions.None).Length);
             Assert.True(Grade(Spec("underline_phrase", 2, "accuracy", ""), doc));
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+        }
+
+        [Fact]
+        public void Self_test_screen_checks_the_portal_word_exercises_and_writes_its_report()
+        {
+            StandIn.Up();
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+            using (var f = new SelfTestForm())
+            {
+                Field<TextBox>(f, "_pass").Text = "qa-7788";
+                Field<TextBox>(f, "_query").Text = "";
+                Field<RadioButton>(f, "_rbWord").Checked = true;
+                foreach (string step in new[] { "Fetch", "Run" })
+                    typeof(SelfTestForm).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+
+                string file = Regex.Match(Field<TextBox>(f, "_log").Text, "Report: (.+)").Groups[1].Value.Trim();
+                Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Path.GetDirectoryName(file));
+                string html = File.ReadAllText(file);
+                // exercise 101 solved question by question; Q4 wants size 14, which the set-up
+                // already gives the passage: free marks, as the self-test is there to show
+                var st = Regex.Matches(html, ">(\\w+)</span> <b>(Q\\d+)</b>").Cast<Match>().Select(m => m.Groups[2].Value + " " + m.Groups[1].Value);
+                Assert.Equal(new[] { "Q1 OK", "Q2 OK", "Q3 OK", "Q4 FREE", "Q5 OK" }, st);
+                Assert.Contains("exercise me passage / questions nahi", html);   // 102 comes without content
+            }
         }
     }
 }
