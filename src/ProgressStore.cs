@@ -310,7 +310,16 @@ namespace ObdeLor.OfficeTrainer
             return miss.Skip(n - half).Average() < miss.Take(n - half).Average();
         }
 
-        public static List<Weak> OfficeWeak(List<Attempt> all, string kind)
+        public static List<Weak> OfficeWeak(List<Attempt> all, string kind) { return Ranked(OfficeMisses(all, kind)); }
+
+        // Sabse zyada baar galat pehle; barabari par kam mastery pehle.
+        private static List<Weak> Ranked(IEnumerable<KeyValuePair<int, Weak>> l)
+        {
+            return l.OrderByDescending(p => p.Key).ThenBy(p => p.Value.Rate).Select(p => p.Value).ToList();
+        }
+
+        // Har topic ke saath: kitni baar galat hua.
+        private static List<KeyValuePair<int, Weak>> OfficeMisses(List<Attempt> all, string kind)
         {
             bool excel = kind == "excel";
             Dictionary<string, List<double>> miss = new Dictionary<string, List<double>>();
@@ -355,8 +364,7 @@ namespace ObdeLor.OfficeTrainer
                     CanPractice = WrongTypes(all, kind, kv.Key).Count > 0 || MistakeBank.OpenQuestions(kind, kv.Key).Count > 0
                 }));
             }
-            // Sabse kamzor pehle; barabari par zyada baar galat.
-            return res.OrderBy(p => p.Value.Rate).ThenByDescending(p => p.Key).Select(p => p.Value).ToList();
+            return res;
         }
 
         // Typing ke galti-group: naam aur salah.
@@ -371,12 +379,12 @@ namespace ObdeLor.OfficeTrainer
             new[] { "speed", "Speed", "रोज़ पूरा passage समय पर टाइप करें — speed अपने आप बढ़ेगी।" },
         };
 
-        private static List<Weak> TypingWeak(List<Attempt> all, string kind)
+        private static List<KeyValuePair<int, Weak>> TypingMisses(List<Attempt> all, string kind)
         {
             // Drill (Smart Practice ke shabd) kamzori ka naap nahi.
             List<Attempt> rows = Of(all, kind).Where(a => a.src != "drill" && a.errs != null).ToList();
             List<KeyValuePair<int, Weak>> res = new List<KeyValuePair<int, Weak>>();
-            if (rows.Count == 0) return new List<Weak>();
+            if (rows.Count == 0) return res;
             string lang = kind == "typing_hi" ? "हिंदी Typing — " : "English Typing — ";
             foreach (string[] g in TypingGroups)
             {
@@ -397,19 +405,19 @@ namespace ObdeLor.OfficeTrainer
                     CanPractice = !words || open.Count > 0
                 }));
             }
-            return res.OrderBy(p => p.Value.Rate).ThenByDescending(p => p.Key).Select(p => p.Value).ToList();
+            return res;
         }
 
         public static List<Weak> WeakTopics(List<Attempt> all, int top) { return WeakTopics(all, top, null); }
 
-        /// <summary>Weakest topics of the given kinds (null = all) merged, at most top.</summary>
+        /// <summary>Topics of the given kinds (null = all) that went wrong most often, at most top.</summary>
         public static List<Weak> WeakTopics(List<Attempt> all, int top, List<string> kinds)
         {
-            List<Weak> res = new List<Weak>();
+            List<KeyValuePair<int, Weak>> res = new List<KeyValuePair<int, Weak>>();
             foreach (string k in AllKinds)
                 if (kinds == null || kinds.Contains(k))
-                    res.AddRange(IsTyping(k) ? TypingWeak(all, k) : OfficeWeak(all, k));
-            return res.OrderBy(w => w.Rate).Take(Math.Max(0, top)).ToList();
+                    res.AddRange(IsTyping(k) ? TypingMisses(all, k) : OfficeMisses(all, k));
+            return Ranked(res).Take(Math.Max(0, top)).ToList();
         }
 
         /// <summary>Exercise ids of the last n sittings of a real exercise of this kind.</summary>
