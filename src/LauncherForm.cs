@@ -1911,9 +1911,9 @@ namespace ObdeLor.OfficeTrainer
                 // The launcher is minimised while the Excel test is open, and the previous window
                 // state is restored after ShowDialog returns.
                 WindowState = FormWindowState.Minimized;
+                UseExamScheme();   // question cards show the exam's marks
                 ExcelTestForm xf = new ExcelTestForm(minutes, ex.title, sheetRows, excelQuestions);
                 xf.ExerciseId = ex.id;
-                UseExamScheme();
                 try
                 {
                     xf.ShowDialog(this);
@@ -1958,9 +1958,9 @@ namespace ObdeLor.OfficeTrainer
             }
             FormWindowState state = WindowState;
             WindowState = FormWindowState.Minimized;
+            UseExamScheme();   // question cards show the exam's marks
             TestForm wf = new TestForm(minutes, ex.title, paragraphs, wordQuestions);
             wf.ExerciseId = ex.id;
-            UseExamScheme();
             // KrutiWord is switched on only for the duration of the Word test, following the
             // exam's word_font. The finally block puts it back to true.
             KrutiWord.Enabled = WantKruti();

@@ -149,10 +149,9 @@ namespace ObdeLor.OfficeTrainer.Tests
                 string file = Regex.Match(Field<TextBox>(f, "_log").Text, "Report: (.+)").Groups[1].Value.Trim();
                 Assert.Equal(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), Path.GetDirectoryName(file));
                 string html = File.ReadAllText(file);
-                // exercise 101 solved question by question; Q4 wants size 14, which the set-up
-                // already gives the passage: free marks, as the self-test is there to show
+                // exercise 101 solved question by question
                 var st = Regex.Matches(html, ">(\\w+)</span> <b>(Q\\d+)</b>").Cast<Match>().Select(m => m.Groups[2].Value + " " + m.Groups[1].Value);
-                Assert.Equal(new[] { "Q1 OK", "Q2 OK", "Q3 OK", "Q4 FREE", "Q5 OK" }, st);
+                Assert.Equal(new[] { "Q1 OK", "Q2 OK", "Q3 OK", "Q4 OK", "Q5 OK" }, st);
                 Assert.Contains("exercise me passage / questions nahi", html);   // 102 comes without content
             }
         }
