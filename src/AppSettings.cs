@@ -29,7 +29,8 @@ namespace ObdeLor.OfficeTrainer
 
         public static string Server
         {
-            get { Load(); return _server; }
+            // The start-up threads ask at once: one reads the file while the others wait for it.
+            get { lock (typeof(AppSettings)) Load(); return _server; }
         }
 
         /// <summary>
