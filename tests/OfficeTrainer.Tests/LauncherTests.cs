@@ -11,9 +11,11 @@ namespace ObdeLor.OfficeTrainer.Tests
 {
     // The launcher as a user meets it: shown on this thread with its start-up run, driven through
     // its own buttons, cards and search box, while a timer answers the dialogs they open.
-    public class LauncherTests
+    public class LauncherTests : IDisposable
     {
         static readonly string Dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObdeLor");
+
+        public void Dispose() { File.Delete(Path.Combine(Dir, "update.json")); }   // no update check left done
 
         // A first start (no cached exercises, exam list or choice); the quiet update check is done.
         static LauncherForm Open(string exam)

@@ -48,7 +48,7 @@ namespace ObdeLor.OfficeTrainer.Tests
             ProgressStore.RecordTyping(TypingGrader.Grade("alpha", "alpha", false, 60, 0, 0), int.MinValue, "drill", "drill");
             Assert.Equal(typed, ProgressStore.Summary("typing_en", ProgressStore.All()).Count);
 
-            List<ProgressStore.Weak> weak = ProgressStore.WeakTopics(all, 50);
+            List<ProgressStore.Weak> weak = ProgressStore.WeakTopics(all.GetRange(before, all.Count - before), 50);   // this test's own
             ProgressStore.Weak align = weak.Single(x => x.Key == "w:align");
             Assert.Equal("word", align.Kind); Assert.True(align.CanPractice); Assert.True(align.Rate < 1);
             Assert.DoesNotContain(weak, x => x.Key == "w:fontstyle");          // answered right
