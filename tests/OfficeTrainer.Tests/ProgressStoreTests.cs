@@ -102,6 +102,18 @@ namespace ObdeLor.OfficeTrainer.Tests
         }
 
         [Fact]
+        public void A_typing_drill_gives_each_open_word_five_times_as_a_free_practice_passage()
+        {
+            ProgressStore.RecordTyping(TypingGrader.Grade("quixotic jovial", "quixotik jovial", false, 60, 0, 0), 7003, "T", "practice");
+            SmartPractice.Set set = SmartPractice.BuildTypingSets("typing_en", "spell", new List<ExerciseInfo>())
+                .Single(s => s.TopicNames.Contains("quixotic"));
+            Assert.Equal(5, set.Ex.paragraphs[0].Split(' ').Count(w => w == "quixotic"));
+            Assert.DoesNotContain("jovial", set.Ex.paragraphs[0]);
+            Assert.Equal(int.MinValue, set.Ex.id);
+            Assert.True(set.Ex.is_free && set.Ex.type == "typing_en" && set.Minutes >= 3);
+        }
+
+        [Fact]
         public void Max_and_pass_follow_the_current_exam()
         {
             ExamCatalog.Apply(JsonConvert.DeserializeObject<List<ExamInfo>>(@"[
