@@ -493,9 +493,9 @@ namespace ObdeLor.OfficeTrainer
             };
             submit.FlatAppearance.BorderSize = 0;
             submit.Click += delegate { SubmitExam(false); };
-            // BuildUi runs inside the constructor, before a caller can set LiveMode. So this line
-            // only hides the button if LiveMode already holds true at that point.
-            if (LiveMode) submit.Visible = false;
+            // BuildUi runs inside the constructor, before a caller sets LiveMode, so the button is
+            // hidden when the form is shown.
+            Shown += delegate { if (LiveMode) submit.Visible = false; };
             _bottomBar.Controls.Add(submit);
 
             // In separate mode the host is created but never added to the form, so Excel is never

@@ -484,8 +484,7 @@ namespace ObdeLor.OfficeTrainer
             };
             submit.FlatAppearance.BorderSize = 0;
             submit.Click += (s2, e2) => SubmitExam(false);
-            if (LiveMode)
-                submit.Visible = false;
+            Shown += delegate { if (LiveMode) submit.Visible = false; };
             _bottomBar.Controls.Add(submit);
 
             _host = new Panel

@@ -462,7 +462,7 @@ namespace ObdeLor.OfficeTrainer
             submit.FlatAppearance.BorderSize = 0;
             submit.Click += delegate { SubmitExam(false); };
             // Judging: nothing to submit — just the running timer at the top
-            if (LiveMode) submit.Visible = false;
+            Shown += delegate { if (LiveMode) submit.Visible = false; };
             _bottomBar.Controls.Add(submit);
 
             // In strip mode the host panel is never added to the form, because Word sits beside

@@ -471,7 +471,7 @@ namespace ObdeLor.OfficeTrainer
             endBtn.FlatAppearance.BorderSize = 1;
             endBtn.Click += delegate { Submit(false); };
             // Mock test midway: student button se submit nahi karega
-            if (LiveMode) endBtn.Visible = false;
+            Shown += delegate { if (LiveMode) endBtn.Visible = false; };
             btnBar.Resize += delegate { endBtn.Location = new Point((btnBar.Width - endBtn.Width) / 2, SidePaddingNormal); };
             btnBar.Controls.Add(endBtn);
 
