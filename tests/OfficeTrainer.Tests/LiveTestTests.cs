@@ -79,6 +79,7 @@ namespace ObdeLor.OfficeTrainer.Tests
                     else if (f is TestForm && (DateTime)Get(f, "_deadline") > DateTime.MinValue)
                     {
                         Seen.Add("word: " + f.Text);
+                        if (All(f).Any(c => c.Visible && c.Text == "SUBMIT TEST")) Seen.Add("submit shown");   // parts end by their timer
                         WordEdit(WordApplication.Last.Documents.Item(1));
                         Set(f, "_deadline", DateTime.Now);
                         _done.Add(f);
@@ -191,6 +192,8 @@ namespace ObdeLor.OfficeTrainer.Tests
                 Assert.Equal(new[] { 2, 3 }, new[] { test.MinEn, start.MinWord });
                 using (var tf = new LiveTestForm(test, start)) tf.ShowDialog();
                 Assert.True(d.Typed > 20, string.Join("\n", d.Seen));
+                Assert.Contains("word: ", string.Join("\n", d.Seen));
+                Assert.DoesNotContain("submit shown", d.Seen);
                 Assert.Contains("इस PC पर सुरक्षित", d.Result);
                 Assert.Contains("30", d.Result);
             }
