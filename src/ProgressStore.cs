@@ -172,7 +172,7 @@ namespace ObdeLor.OfficeTrainer
 
                     // Har check ka nateeja details se; na mile to prashn ka nateeja uske sab checks par.
                     List<QuestionSpec> g = q <= groups.Count ? groups[q - 1] : null;
-                    List<CheckOutcome> outs = details != null && details.Outcomes != null && q <= details.Outcomes.Count ? details.Outcomes[q - 1] : null;
+                    List<CheckOutcome> outs = ResultForm.OutsOf(details, q - 1);
                     List<Check> mine = new List<Check>();
                     if (outs != null && outs.Count > 0)
                     {
