@@ -209,7 +209,11 @@ namespace ObdeLor.OfficeTrainer {
             // A positive rank replaces the stored rank, but only in memory. The saved report keeps
             // its old rank.
             if (rank > 0) d.Rank = rank;
+            SavePdf(owner, d, e.Custom, e.Roll, e.At);
+        }
 
+        /// <summary>A report's PDF where the student picks (LiveResultForm's button too).</summary>
+        internal static void SavePdf(IWin32Window owner, PdfReport.LiveData d, bool custom, string roll, DateTime at) {
             // Save As: default jagah Desktop. Cancel = export nahi hota.
             string file;
             using (SaveFileDialog sfd = new SaveFileDialog()) {
@@ -218,8 +222,8 @@ namespace ObdeLor.OfficeTrainer {
                 sfd.AddExtension = true; sfd.DefaultExt = "pdf";
                 sfd.Filter = "PDF file (*.pdf)|*.pdf";
                 try { sfd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop); } catch { }
-                sfd.FileName = (e.Custom ? "MyTest-Report-" : "LiveTest-Report-")
-                    + Safe(e.Roll) + "-" + e.At.ToString("yyyyMMdd-HHmm") + ".pdf";
+                sfd.FileName = (custom ? "MyTest-Report-" : "LiveTest-Report-")
+                    + Safe(roll) + "-" + at.ToString("yyyyMMdd-HHmm") + ".pdf";
                 if (sfd.ShowDialog(owner) != DialogResult.OK) return;
                 file = sfd.FileName;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -101,7 +100,7 @@ namespace ObdeLor.OfficeTrainer
             close.FlatAppearance.BorderSize = 1;
             close.Location = new Point(W - 24 - close.Width, y + 6);
             pdf.Location = new Point(close.Left - 12 - pdf.Width, y + 6);
-            pdf.Click += delegate { SavePdf(); };
+            pdf.Click += delegate { LiveReportStore.SavePdf(this, _report, custom, _roll, _report.At); };
             close.Click += delegate { Close(); };
             Controls.Add(pdf);
             Controls.Add(close);
@@ -174,44 +173,6 @@ namespace ObdeLor.OfficeTrainer
                 }
                 catch { }
             }) { IsBackground = true }.Start();
-        }
-
-        private void SavePdf()
-        {
-            string file;
-            using (SaveFileDialog sfd = new SaveFileDialog())
-            {
-                sfd.Title = "पूरी Analysis Report कहाँ save करें?";
-                sfd.RestoreDirectory = true; sfd.OverwritePrompt = true;
-                sfd.AddExtension = true; sfd.DefaultExt = "pdf";
-                sfd.Filter = "PDF file (*.pdf)|*.pdf";
-                try { sfd.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Desktop); } catch { }
-                sfd.FileName = (_report.Custom ? "MyTest-Report-" : "LiveTest-Report-")
-                    + string.Join("-", _roll.Split(System.IO.Path.GetInvalidFileNameChars())) + "-" + _report.At.ToString("yyyyMMdd-HHmm") + ".pdf";
-                if (sfd.ShowDialog(this) != DialogResult.OK) return;
-                file = sfd.FileName;
-            }
-            if (!file.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase)) file += ".pdf";
-            Cursor = Cursors.WaitCursor;
-            Exception failure = null;
-            Thread worker = new Thread(delegate () { try { PdfReport.SaveLive(file, _report); } catch (Exception x) { failure = x; } });
-            worker.IsBackground = true;
-            worker.Start();
-            while (worker.IsAlive) { Application.DoEvents(); Thread.Sleep(50); }
-            Cursor = Cursors.Default;
-            if (failure != null)
-            {
-                try { DialogRescue.Log("live result pdf fail: " + failure); } catch { }
-                MessageBox.Show(this, "Report नहीं बन पाई: " + failure.Message + "\n\n(अगर इसी नाम की PDF पहले से खुली हो तो उसे बंद करके दोबारा कोशिश करें।)",
-                    "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                return;
-            }
-            if (MessageBox.Show(this, "पूरी Analysis Report save हो गई:\n" + file + "\n\nअभी खोलें?",
-                    "Saved", MessageBoxButtons.YesNo, MessageBoxIcon.Information) == DialogResult.Yes)
-            {
-                try { Process.Start(file); }
-                catch { MessageBox.Show(this, "PDF खोलने के लिए कोई PDF reader नहीं मिला। File यहाँ है:\n" + file, "Info"); }
-            }
         }
 
         private int AddRow(string name, string marks, string detail, string mark, Color markClr, Font f, int y, int h)
