@@ -94,12 +94,6 @@ namespace OfficeStandIns
 
         internal double ColWidth(int c) { double w; return ColW.TryGetValue(c, out w) ? w : StdWidth; }
         internal double RowHeight(int r) { double h; return RowH.TryGetValue(r, out h) ? h : StdHeight; }
-
-        internal XRect? MergeAt(int r, int c)
-        {
-            foreach (var m in Merges) if (m.Has(r, c)) return m;
-            return null;
-        }
     }
 
     /// <summary>One cell's content and format. Font name and size left null follow the Normal style.</summary>
