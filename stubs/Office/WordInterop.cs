@@ -59,17 +59,17 @@ namespace Microsoft.Office.Interop.Word
             object MatchAlefHamza = null, object MatchControl = null);
     }
 
-    public enum WdUnderline { wdUnderlineNone = 0, wdUnderlineSingle = 1, wdUnderlineWords = 2, wdUnderlineDouble = 3, wdUnderlineDotted = 4, wdUnderlineThick = 6 }
-    public enum WdParagraphAlignment { wdAlignParagraphLeft = 0, wdAlignParagraphCenter = 1, wdAlignParagraphRight = 2, wdAlignParagraphJustify = 3 }
-    public enum WdColor { wdColorAutomatic = -16777216, wdColorBlack = 0, wdColorRed = 255, wdColorBlue = 16711680, wdColorWhite = 16777215 }
-    public enum WdColorIndex { wdNoHighlight = 0, wdBlack = 1, wdBlue = 2, wdTurquoise = 3, wdBrightGreen = 4, wdPink = 5, wdRed = 6, wdYellow = 7 }
-    public enum WdFindWrap { wdFindStop = 0, wdFindContinue = 1, wdFindAsk = 2 }
-    public enum WdLineSpacing { wdLineSpaceSingle = 0, wdLineSpace1pt5 = 1, wdLineSpaceDouble = 2, wdLineSpaceAtLeast = 3, wdLineSpaceExactly = 4, wdLineSpaceMultiple = 5 }
-    public enum WdListType { wdListNoNumbering = 0, wdListListNumOnly = 1, wdListBullet = 2, wdListSimpleNumbering = 3, wdListOutlineNumbering = 4, wdListMixedNumbering = 5, wdListPictureBullet = 6 }
+    public enum WdUnderline { wdUnderlineNone = 0, wdUnderlineSingle = 1 }
+    public enum WdParagraphAlignment { wdAlignParagraphLeft = 0, wdAlignParagraphCenter = 1, wdAlignParagraphJustify = 3 }
+    public enum WdColor { wdColorAutomatic = -16777216, wdColorRed = 255 }
+    public enum WdColorIndex { wdNoHighlight = 0, wdYellow = 7 }
+    public enum WdFindWrap { wdFindStop = 0 }
+    public enum WdLineSpacing { wdLineSpaceSingle = 0, wdLineSpace1pt5 = 1, wdLineSpaceDouble = 2, wdLineSpaceMultiple = 5 }
+    public enum WdListType { wdListNoNumbering = 0, wdListBullet = 2, wdListOutlineNumbering = 4, wdListMixedNumbering = 5, wdListPictureBullet = 6 }
     public enum WdListNumberStyle { wdListNumberStyleArabic = 0, wdListNumberStyleUpperRoman = 1, wdListNumberStyleLowerRoman = 2, wdListNumberStyleUpperLetter = 3, wdListNumberStyleLowerLetter = 4 }
-    public enum WdLineStyle { wdLineStyleNone = 0, wdLineStyleSingle = 1 }
+    public enum WdLineStyle { wdLineStyleNone = 0 }
     public enum WdFieldType { wdFieldPage = 33 }
-    public enum WdPreferredWidthType { wdPreferredWidthAuto = 1, wdPreferredWidthPercent = 2, wdPreferredWidthPoints = 3 }
+    public enum WdPreferredWidthType { wdPreferredWidthPercent = 2 }
     public enum WdInlineShapeType { wdInlineShapePicture = 3, wdInlineShapeLinkedPicture = 4 }
     public enum WdWrapType { wdWrapSquare = 0, wdWrapTight = 1, wdWrapThrough = 2, wdWrapFront = 3, wdWrapTopBottom = 4, wdWrapBehind = 5, wdWrapInline = 7 }
 }
