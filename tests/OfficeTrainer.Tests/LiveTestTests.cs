@@ -277,6 +277,8 @@ namespace ObdeLor.OfficeTrainer.Tests
                     Assert.Contains("box: Offline", d.Seen);
                     result = d.Result;
                 }
+                LivePending.FlushLater();                                         // still down: kept
+                Thread.Sleep(500);
             }
             finally { StandIn.Up(); }
             Assert.Contains("internet आते ही", result);

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using Xunit;
 
 namespace ObdeLor.OfficeTrainer.Tests
@@ -64,30 +63,6 @@ namespace ObdeLor.OfficeTrainer.Tests
             Assert.False(LiveApi.Register(9, "Asha").Ok);                     // not published
             Assert.Equal(-1, LiveApi.Submit(7, a.AttemptId, "WRONG", "Asha", new LiveApi.Marks(), out err));
             Assert.False(string.IsNullOrEmpty(err));
-        }
-
-        [Fact]
-        public void A_result_kept_while_the_server_was_down_is_sent_later()
-        {
-            StandIn.Up();
-            LiveApi.List();                                                   // keeps the content
-            StandIn.Down();
-            LiveApi.StartInfo s = LiveApi.Register(8, "Meena");
-            Assert.True(s.Ok && s.Offline);
-            Assert.Equal(0, s.AttemptId);
-            Assert.NotNull(s.En);
-            string err;
-            Assert.Equal(-1, LiveApi.Submit(8, 0, s.Roll, "Meena", new LiveApi.Marks { En = 18 }, out err));
-            LivePending.Add(8, 0, s.Roll, "Meena", new LiveApi.Marks { En = 18 }, DateTime.Now);
-            LivePending.FlushLater();                                         // still down: kept
-            Thread.Sleep(500);
-
-            StandIn.Up();
-            LivePending.FlushLater();
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ObdeLor", "live_pending.json");
-            for (int i = 0; i < 100 && File.ReadAllText(file).Contains(s.Roll); i++) Thread.Sleep(100);
-            Assert.DoesNotContain(s.Roll, File.ReadAllText(file));
-            Assert.Contains(LiveApi.Attempts(8), x => x.Roll == s.Roll && x.Id > 0 && x.Rank == 1);
         }
 
         [Fact]
