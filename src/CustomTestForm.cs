@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace ObdeLor.OfficeTrainer
 {
     /// <summary>
-    /// "Create Your Own Test": विद्यार्थी हिस्से (हिंदी, English, Word, Excel) और हर हिस्से की
+    /// "Create Your Own Test": विद्यार्थी हिस्से (हिंदी, English, Word, Excel, PowerPoint) और हर हिस्से की
     /// अपनी exercise चुनता है; समय और अंक चुने हुए exam के। LiveTestForm इसे Live Test की तरह
     /// चलाता है और report इसी PC पर रहती है — इस exam के पिछले tests नीचे, हर एक की Report (PDF)।
     /// </summary>
@@ -58,9 +58,11 @@ namespace ObdeLor.OfficeTrainer
             int y = note.Bottom + 12;
 
             // हर हिस्सा: शामिल करें ☐ | exercise ▾ | exam का समय
-            string[,] kinds = { { "typing_hi", "हिंदी Typing" }, { "typing_en", "English Typing" }, { "word", "MS Word" }, { "excel", "MS Excel" } };
+            // PowerPoint की row (आखिरी) सिर्फ़ तब जब चुने exam में PowerPoint हो
+            string[,] kinds = { { "typing_hi", "हिंदी Typing" }, { "typing_en", "English Typing" }, { "word", "MS Word" }, { "excel", "MS Excel" }, { "ppt", "MS PowerPoint" } };
             int rowH = Math.Max(line + 12, 30);
-            for (int i = 0; i < kinds.GetLength(0); i++)
+            ExamInfo cur = ExamCatalog.Current;
+            for (int i = 0; i < kinds.GetLength(0) - (cur != null && cur.PptOn ? 0 : 1); i++)
             {
                 PartRow p = new PartRow { Kind = kinds[i, 0], Minutes = ExamRun.Minutes(kinds[i, 0]) };
                 foreach (ExerciseInfo e in pool) if (e != null && e.type == p.Kind) p.Items.Add(e);
@@ -148,19 +150,20 @@ namespace ObdeLor.OfficeTrainer
             if (k.Count == 0) return;
             List<string> names = new List<string>();
             foreach (string x in k) names.Add(ExamRun.Short(x));
-            Func<string, PartRow> row = kind => _parts.Find(p => p.Kind == kind);
+            // न दिखी row (PowerPoint) = खाली, बिना exercise
+            Func<string, PartRow> row = kind => _parts.Find(p => p.Kind == kind) ?? new PartRow { Use = new CheckBox() };
             Func<string, int> min = kind => row(kind).Chosen != null ? row(kind).Minutes : 0;
             int check = (int)_check.Value, brk = (int)_break.Value;
             ChosenTest = new LiveApi.TestInfo
             {
                 Id = 0, Title = string.Join(" + ", names.ToArray()) + " Test", Exam = ExamRun.ExamName,
-                MinCheck = check, MinHi = min("typing_hi"), MinEn = min("typing_en"), MinWord = min("word"), MinExcel = min("excel"), MinBreak = brk
+                MinCheck = check, MinHi = min("typing_hi"), MinEn = min("typing_en"), MinWord = min("word"), MinExcel = min("excel"), MinPpt = min("ppt"), MinBreak = brk
             };
             ChosenStart = new LiveApi.StartInfo
             {
-                Hi = row("typing_hi").Chosen, En = row("typing_en").Chosen, Word = row("word").Chosen, Excel = row("excel").Chosen,
+                Hi = row("typing_hi").Chosen, En = row("typing_en").Chosen, Word = row("word").Chosen, Excel = row("excel").Chosen, Ppt = row("ppt").Chosen,
                 MinCheck = check, MinHi = ChosenTest.MinHi, MinEn = ChosenTest.MinEn, MinWord = ChosenTest.MinWord,
-                MinExcel = ChosenTest.MinExcel, MinBreak = brk
+                MinExcel = ChosenTest.MinExcel, MinPpt = ChosenTest.MinPpt, MinBreak = brk
             };
             DialogResult = DialogResult.OK;
             Close();

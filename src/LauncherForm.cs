@@ -1590,7 +1590,7 @@ namespace ObdeLor.OfficeTrainer
             }
         }
 
-        // अपने टेस्ट के लिए: content वाली, दिखने लायक और खुली exercises (typing + Word/Excel)।
+        // अपने टेस्ट के लिए: content वाली, दिखने लायक और खुली exercises (typing + Word/Excel/PowerPoint)।
         private List<ExerciseInfo> CustomPool()
         {
             List<ExerciseInfo> pool = new List<ExerciseInfo>();
@@ -1601,7 +1601,7 @@ namespace ObdeLor.OfficeTrainer
                 // built-ins are never offered here.
                 if (e == null || e.id <= 0 || !Visible_(e) || !(e.is_free || lic)) continue;
                 bool isTyping = e.type == "typing_en" || e.type == "typing_hi";
-                bool isOffice = e.type == CatWord || e.type == CatExcel;
+                bool isOffice = e.type == CatWord || e.type == CatExcel || e.type == "ppt";
                 if (isTyping && e.paragraphs != null && e.paragraphs.Count > 0 && !string.IsNullOrWhiteSpace(e.paragraphs[0]))
                     pool.Add(e);
                 else if (isOffice && e.HasContent)

@@ -141,7 +141,6 @@ namespace ObdeLor.PortalStandIn
         static JObject Public(JObject ex)
         {
             var o = (JObject)ex.DeepClone();
-            o.Remove("live_only");
             if (!(bool?)o["is_free"] ?? true) { o["paragraphs"] = new JArray(); o["questions"] = new JArray(); }
             return o;
         }
@@ -160,7 +159,7 @@ namespace ObdeLor.PortalStandIn
                     bool ppt = Get(f, "ppt") == "1";
                     var list = new JArray();
                     foreach (JObject ex in Data("exercises.json"))
-                        if (!((bool?)ex["live_only"] ?? false) && (ppt || (string)ex["type"] != "ppt")) list.Add(Public(ex));
+                        if (ppt || (string)ex["type"] != "ppt") list.Add(Public(ex));
                     return Ok(list);
                 }
                 case "questions.php":

@@ -26,6 +26,7 @@ namespace ObdeLor.OfficeTrainer.Tests
             public Func<Form, bool> Step;          // the test's own windows (list, custom form)
             public bool EscInTyping;               // press Esc in the first typing stage
             public Action<WordDocument> WordEdit;
+            public Action<PptPresentation> PptEdit;
             public string Result;                  // what the result box said, once it settled
             public int Typed;
 
@@ -81,6 +82,14 @@ namespace ObdeLor.OfficeTrainer.Tests
                         Seen.Add("word: " + f.Text);
                         if (All(f).Any(c => c.Visible && c.Text == "SUBMIT TEST")) Seen.Add("submit shown");   // parts end by their timer
                         WordEdit(WordApplication.Last.Documents.Item(1));
+                        Set(f, "_deadline", DateTime.Now);
+                        _done.Add(f);
+                    }
+                    else if (f is PptTestForm && (DateTime)Get(f, "_deadline") > DateTime.MinValue)
+                    {
+                        Seen.Add("ppt: " + f.Text);
+                        PptPresentations open = PowerPointApplication.Last.Presentations;
+                        PptEdit(open.Item(open.Count));
                         Set(f, "_deadline", DateTime.Now);
                         _done.Add(f);
                     }
@@ -154,10 +163,11 @@ namespace ObdeLor.OfficeTrainer.Tests
         }
 
         [Fact]
-        public void A_custom_test_of_English_typing_and_Word_runs_and_keeps_its_report_with_the_exams_marks()
+        public void A_custom_test_of_English_typing_Word_and_PowerPoint_runs_and_keeps_its_report_with_the_exams_marks()
         {
             ExamCatalog.Apply(JsonConvert.DeserializeObject<List<ExamInfo>>(@"[{""code"":""cc"",""name"":""Exam C"",""is_default"":true,
-                ""rules"":{""typing"":{""en"":{""max"":20,""pass"":8,""minutes"":2}},""efficiency"":{""scheme"":""1-2:5"",""max"":10,""pass"":5,""minutes"":3}}}]"));
+                ""rules"":{""typing"":{""en"":{""max"":20,""pass"":8,""minutes"":2}},""efficiency"":{""scheme"":""1-2:5"",""max"":10,""pass"":5,""minutes"":3}},
+                ""ppt"":{""enabled"":true,""scheme"":""1-1:10"",""max"":10,""pass"":4,""minutes"":2}}]"));
             ExamCatalog.Select("cc");
             var pool = new List<ExerciseInfo>
             {
@@ -165,7 +175,9 @@ namespace ObdeLor.OfficeTrainer.Tests
                 Ex(41, "word", "My Word", new[] { "Computer Education", "A computer processes data." },
                     new QuestionSpec { q_no = 1, text = "Heading Bold", check_type = "bold_para", para_no = 1 },
                     new QuestionSpec { q_no = 2, text = "Para 2 highlight", check_type = "highlight_para", para_no = 2, value1 = "yellow" }),
-                Ex(51, "excel", "My Excel", new[] { "A\tB" }, new QuestionSpec { q_no = 1, check_type = "cell_bold", phrase = "A1" })
+                Ex(51, "excel", "My Excel", new[] { "A\tB" }, new QuestionSpec { q_no = 1, check_type = "cell_bold", phrase = "A1" }),
+                Ex(61, "ppt", "My PowerPoint", new[] { "Annual Report | Year 2024" },
+                    new QuestionSpec { q_no = 1, text = "Title Bold", check_type = "ppt_bold", para_no = 1, phrase = "@title" })
             };
             int before = LiveReportStore.AllCustomForExam().Count;
             LiveApi.TestInfo test; LiveApi.StartInfo start;
@@ -177,32 +189,35 @@ namespace ObdeLor.OfficeTrainer.Tests
                     if (cf == null) return false;
                     CheckBox[] parts = All(cf).OfType<CheckBox>().ToArray();
                     Assert.False(parts[0].Enabled);                              // no Hindi exercise in the pool
-                    parts[1].Checked = true; parts[2].Checked = true;           // English + Word
-                    Assert.Contains(ExamRun.MarksLine(new[] { "typing_en", "word" }), string.Join("\n", All(cf).Select(c => c.Text)));
+                    parts[1].Checked = true; parts[2].Checked = true; parts[4].Checked = true;   // English + Word + PowerPoint
+                    Assert.Contains(ExamRun.MarksLine(new[] { "typing_en", "word", "ppt" }), string.Join("\n", All(cf).Select(c => c.Text)));
                     Click(cf, "Test शुरू करें");
                     return true;
                 };
                 d.WordEdit = doc => doc.Paragraphs[1].Range.Font.Bold = 1;       // Q1 right, Q2 left
+                d.PptEdit = deck => deck.Slides.Item(1).Shapes.Placeholders.Item(1).TextFrame.TextRange.Font.Bold = -1;
                 using (var cf = new CustomTestForm(pool))
                 {
                     Assert.Equal(DialogResult.OK, cf.ShowDialog());
                     test = cf.ChosenTest; start = cf.ChosenStart;
                 }
-                Assert.True(start.Hi == null && start.Excel == null && start.En.id == 31 && start.Word.id == 41);
-                Assert.Equal(new[] { 2, 3 }, new[] { test.MinEn, start.MinWord });
+                Assert.True(start.Hi == null && start.Excel == null && start.En.id == 31 && start.Word.id == 41 && start.Ppt.id == 61);
+                Assert.Equal(new[] { 2, 3, 2 }, new[] { test.MinEn, start.MinWord, start.MinPpt });
                 using (var tf = new LiveTestForm(test, start)) tf.ShowDialog();
                 Assert.True(d.Typed > 20, string.Join("\n", d.Seen));
                 Assert.Contains("word: ", string.Join("\n", d.Seen));
+                Assert.Contains("ppt: ", string.Join("\n", d.Seen));
                 Assert.DoesNotContain("submit shown", d.Seen);
                 Assert.Contains("इस PC पर सुरक्षित", d.Result);
-                Assert.Contains("30", d.Result);
+                Assert.Contains("40", d.Result);
             }
             var saved = LiveReportStore.AllCustomForExam();
             Assert.Equal(before + 1, saved.Count);
             LiveReportStore.Entry e = saved[0];
-            Assert.True(e.HasEn && e.HasWord && !e.HasHi && !e.HasExcel);
-            Assert.Equal(30, e.MaxTotal);                                        // the exam's 20 + 10, not 25 + 25
+            Assert.True(e.HasEn && e.HasWord && e.HasPpt && !e.HasHi && !e.HasExcel);
+            Assert.Equal(40, e.MaxTotal);                                        // the exam's 20 + 10 + 10, not 25 each
             Assert.Equal(5, e.Marks.Word);
+            Assert.Equal(10, e.Marks.Ppt);
             Assert.True(e.Marks.En > 0);
         }
 

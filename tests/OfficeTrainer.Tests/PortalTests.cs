@@ -19,11 +19,10 @@ namespace ObdeLor.OfficeTrainer.Tests
             Assert.True(word.HasContent);
             Assert.Equal("bold_para", word.questions[0].check_type);
             Assert.False(paid.HasContent);                               // paid: a placeholder
-            Assert.DoesNotContain(list, e => e.type == "ppt");           // live-only content
 
             var exams = Api.Exams(Pid);
             Assert.Equal(new[] { "rssb_ldc", "hc_clerk" }, exams.Select(e => e.code));
-            Assert.Equal(new[] { 201, 301 }, exams[1].ids);
+            Assert.Equal(new[] { 201, 301, 501 }, exams[1].ids);
             Assert.Equal(2, exams[0].Count("word"));
             Assert.True(exams[1].PptOn);
         }
