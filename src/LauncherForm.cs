@@ -424,14 +424,16 @@ namespace ObdeLor.OfficeTrainer
             return c;
         }
 
-        // Smart Practice के लिए: content वाली, दिखने लायक और खुली Word/Excel exercises।
+        // Smart Practice के लिए: दिखने लायक और खुली exercises — content वाली Word/Excel, passage वाली typing।
         private List<ExerciseInfo> PracticePool()
         {
             List<ExerciseInfo> pool = new List<ExerciseInfo>();
             bool lic = Licensed();
             foreach (ExerciseInfo e in _exercises)
-                if (e != null && e.id > 0 && (e.type == CatWord || e.type == CatExcel)
-                    && e.HasContent && Visible_(e) && (e.is_free || lic))
+                if (e != null && e.id > 0 && ((e.type == CatWord || e.type == CatExcel) && e.HasContent
+                        || (e.type == "typing_en" || e.type == "typing_hi") && e.paragraphs != null && e.paragraphs.Count > 0
+                            && !string.IsNullOrWhiteSpace(e.paragraphs[0]))
+                    && Visible_(e) && (e.is_free || lic))
                     pool.Add(e);
             return pool;
         }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -111,6 +112,25 @@ namespace ObdeLor.OfficeTrainer.Tests
             Assert.DoesNotContain("jovial", set.Ex.paragraphs[0]);
             Assert.Equal(int.MinValue, set.Ex.id);
             Assert.True(set.Ex.is_free && set.Ex.type == "typing_en" && set.Minutes >= 3);
+        }
+
+        [Fact]
+        public void A_passage_drill_offers_the_English_passage_not_typed_last_from_the_launchers_pool()
+        {
+            StandIn.Up();
+            ExamCatalog.Apply(Api.Exams(Licensing.ProductId));
+            ExamCatalog.Select("rssb_ldc");
+            List<ExerciseInfo> pool;
+            using (var l = new LauncherForm())
+            {
+                const BindingFlags Own = BindingFlags.NonPublic | BindingFlags.Instance;
+                typeof(LauncherForm).GetField("_exercises", Own).SetValue(l, Api.Sync(Licensing.ProductId));   // as Update Exercises
+                pool = (List<ExerciseInfo>)typeof(LauncherForm).GetMethod("PracticePool", Own).Invoke(l, null);
+            }
+            ExerciseInfo typed = pool.Single(e => e.id == 301);
+            ProgressStore.RecordTyping(TypingGrader.Grade(typed.paragraphs[0], "The quick fox", false, 60, 0, 0), 301, typed.title, "practice");
+            SmartPractice.Set set = Assert.Single(SmartPractice.BuildPassageSets("typing_en", pool, 3));
+            Assert.Equal(304, set.Ex.id);
         }
 
         [Fact]
