@@ -67,8 +67,10 @@ namespace ObdeLor.OfficeTrainer
 
     public static class Api
     {
+        // portal का अपना पता; licence (status.php, activate.php) हमेशा यहीं जाता है
+        const string PortalUrl = "https://practice-portal.example/office/api";
         // settings.txt की "server=" line हो तो वही, नहीं तो portal का अपना पता
-        public static string BaseUrl { get { return AppSettings.Server ?? "https://practice-portal.example/office/api"; } }
+        public static string BaseUrl { get { return AppSettings.Server ?? PortalUrl; } }
         public const string AppToken = "<APP-TOKEN>";
         public const string BuyUrl = "https://practice-portal.example/office/buy.php";
         public const string HelpUrl = "https://practice-portal.example/office/help.php";
@@ -101,7 +103,8 @@ namespace ObdeLor.OfficeTrainer
                 sb.Append(Uri.EscapeDataString(kv.Key)).Append('=').Append(Uri.EscapeDataString(kv.Value ?? ""));
             }
             byte[] data = Encoding.UTF8.GetBytes(sb.ToString());
-            var req = W7Request.Create(Api.BaseUrl + "/" + endpoint);
+            bool licence = endpoint == "status.php" || endpoint == "activate.php";   // setting licence तय न करे
+            var req = W7Request.Create((licence ? PortalUrl : Api.BaseUrl) + "/" + endpoint);
             req.Method = "POST";
             req.ContentType = "application/x-www-form-urlencoded";
             // Byte length of the body. EscapeDataString output is ASCII, so bytes equal characters

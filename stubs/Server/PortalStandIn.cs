@@ -3,8 +3,8 @@
 // every endpoint the program calls, from the JSON files in data/ and its own stored state
 // (state.json): content (sync, exams, exercises, questions, selftest), live tests (list, register
 // with a roll it allots, submit with the rank it computes, past attempts) and the update offer with
-// its installer file. As a licence server it always refuses: status.php answers ok:false and
-// activate.php ok:false with a message. It makes no key and unlocks nothing: paid exercises stay
+// its installer file. It answers no licence endpoint (status.php, activate.php: the program sends
+// those to the real portal only), makes no key and unlocks nothing: paid exercises stay
 // placeholders without content.
 //
 //   mono PortalStandIn.exe <port> [state folder]      (default state folder: state/ beside the exe)
@@ -137,7 +137,7 @@ namespace ObdeLor.PortalStandIn
         JArray Data(string name) { return JArray.Parse(File.ReadAllText(Path.Combine(_data, name))); }
         JObject DataObj(string name) { return JObject.Parse(File.ReadAllText(Path.Combine(_data, name))); }
 
-        // Paid exercises are placeholders: content only for free ones (the licence is always refused).
+        // Paid exercises are placeholders: content only for free ones (nothing here unlocks them).
         static JObject Public(JObject ex)
         {
             var o = (JObject)ex.DeepClone();
@@ -149,10 +149,6 @@ namespace ObdeLor.PortalStandIn
         {
             switch (ep)
             {
-                case "status.php":
-                    return No("इस PC के लिए कोई licence नहीं है।");
-                case "activate.php":
-                    return No("यह key मान्य नहीं है — activation नहीं हो पाया। (portal stand-in: activation हमेशा मना)");
                 case "sync.php":
                 case "exercises.php":
                 {

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace ObdeLor.OfficeTrainer.Tests
@@ -28,18 +30,28 @@ namespace ObdeLor.OfficeTrainer.Tests
         }
 
         [Fact]
-        public void The_licence_is_refused_and_the_plan_stays_free()
+        public void The_licence_never_asks_the_server_of_the_setting_and_the_plan_stays_free()
         {
-            StandIn.Up();
-            LicenseState st = Api.Status(Pid);
-            Assert.False(st.active);
-            Licensing.SaveLocal(st);
-            Assert.False(Licensing.LocalValid(Licensing.LoadLocal()));
-
-            string msg; LicenseState lic;
-            Assert.False(Api.Activate("ABCD1234EFGH5678", Pid, out msg, out lic));
-            Assert.Null(lic);
-            Assert.False(string.IsNullOrEmpty(msg));
+            StandIn.Down();
+            // on the port that settings.txt names: a listener that would grant any key
+            int asked = 0;
+            var grant = new HttpListener();
+            grant.Prefixes.Add(Api.BaseUrl.Replace("office/api", ""));
+            grant.Start();
+            ThreadPool.QueueUserWorkItem(_ =>
+            {
+                byte[] yes = Encoding.UTF8.GetBytes(@"{""ok"":true,""msg"":"""",""data"":{""plan"":""FAKE"",""key"":""ABCD1234EFGH5678"",""expires"":""2099-12-31""}}");
+                try { while (true) { HttpListenerContext c = grant.GetContext(); asked++; c.Response.OutputStream.Write(yes, 0, yes.Length); c.Response.Close(); } }
+                catch { }
+            });
+            try
+            {
+                Assert.Throws<WebException>(() => Api.Status(Pid));
+                Assert.Throws<WebException>(() => { string msg; LicenseState lic; Api.Activate("ABCD1234EFGH5678", Pid, out msg, out lic); });
+                Assert.Equal(0, asked);
+                Assert.False(Licensing.LocalValid(Licensing.LoadLocal()));
+            }
+            finally { grant.Close(); StandIn.Up(); }
         }
 
         [Fact]
