@@ -29,16 +29,16 @@ namespace ObdeLor.OfficeTrainer
         {
             return new List<QuestionSpec>
             {
-                Q(1, "Q1. Heading row (A1:E1) को \"Bold\" करें।", "cell_bold", "A1:E1", ""),
-                Q(2, "Q2. Heading row (A1:E1) में \"Yellow\" fill color भरें।", "cell_fill", "A1:E1", "yellow"),
-                Q(3, "Q3. Heading row (A1:E1) को \"Center\" align करें।", "cell_align", "A1:E1", "center"),
-                Q(4, "Q4. Heading row (A1:E1) का Font Size \"14\" करें।", "font_size_cell", "A1:E1", "14"),
-                Q(5, "Q5. E2 से E5 में SUM function से हर छात्र का Total निकालें।", "cell_formula_func", "E2:E5", "SUM", "=SUM(B2:D2)"),
-                Q(6, "Q6. B6 से D6 में AVERAGE function से हर विषय का औसत निकालें।", "cell_formula_func", "B6:D6", "AVERAGE", "=AVERAGE(B2:B5)"),
-                Q(7, "Q7. B6:D6 के औसत को 2 decimal places में दिखाएँ।", "cell_decimals", "B6:D6", "2"),
-                Q(8, "Q8. छात्रों के नाम (A2:A5) का font color \"Blue\" करें।", "cell_font_color", "A2:A5", "blue"),
-                Q(9, "Q9. A6 (\"Average\") को \"Italic\" करें।", "cell_italic", "A6", ""),
-                Q(10, "Q10. पूरी table (A1:E6) पर चारों ओर border लगाएँ।", "cell_border_all", "A1:E6", "")
+                Q(1, "Heading row (A1:E1) को \"Bold\" करें।", "cell_bold", "A1:E1", ""),
+                Q(2, "Heading row (A1:E1) में \"Yellow\" fill color भरें।", "cell_fill", "A1:E1", "yellow"),
+                Q(3, "Heading row (A1:E1) को \"Center\" align करें।", "cell_align", "A1:E1", "center"),
+                Q(4, "Heading row (A1:E1) का Font Size \"14\" करें।", "font_size_cell", "A1:E1", "14"),
+                Q(5, "E2 से E5 में SUM function से हर छात्र का Total निकालें।", "cell_formula_func", "E2:E5", "SUM", "=SUM(B2:D2)"),
+                Q(6, "B6 से D6 में AVERAGE function से हर विषय का औसत निकालें।", "cell_formula_func", "B6:D6", "AVERAGE", "=AVERAGE(B2:B5)"),
+                Q(7, "B6:D6 के औसत को 2 decimal places में दिखाएँ।", "cell_decimals", "B6:D6", "2"),
+                Q(8, "छात्रों के नाम (A2:A5) का font color \"Blue\" करें।", "cell_font_color", "A2:A5", "blue"),
+                Q(9, "A6 (\"Average\") को \"Italic\" करें।", "cell_italic", "A6", ""),
+                Q(10, "पूरी table (A1:E6) पर चारों ओर border लगाएँ।", "cell_border_all", "A1:E6", "")
             };
         }
     }
