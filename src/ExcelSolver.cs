@@ -135,6 +135,9 @@ namespace ObdeLor.OfficeTrainer
             return r;
         }
 
+        /// <summary>The address of Range(a) or Range(a, b), the block that spans both; "" when there is none.</summary>
+        static string AddrOf(object ws, params object[] a) { return GradeKit.Str(GradeKit.G(GradeKit.C(ws, "Range", a), "Address")); }
+
         /// <summary>Walks "Root.Name.Name" and sets the last name.</summary>
         static void Path(object app, object wb, object ws, string addr, string path, object val)
         {
@@ -374,11 +377,12 @@ namespace ObdeLor.OfficeTrainer
                 case "cell_value":
                 case "cell_display":
                     {
-                        // Another spec of the question on the same range makes this value: a
-                        // formula gives it, and for the shown text a format may too.
+                        // Another spec of the question makes this value: a formula on a range that holds
+                        // this cell gives it, and for the shown text a format on the same range may too.
                         foreach (QuestionSpec o in all)
-                            if (o != s && String.Equals((o.phrase ?? "").Trim(), addr, StringComparison.OrdinalIgnoreCase)
-                                && (ct == "cell_display" || (o.check_type ?? "").Trim().StartsWith("cell_formula")))
+                            if (o != s && ((o.check_type ?? "").Trim().StartsWith("cell_formula")
+                                ? AddrOf(ws, o.phrase, addr) == AddrOf(ws, o.phrase)
+                                : ct == "cell_display" && String.Equals((o.phrase ?? "").Trim(), addr, StringComparison.OrdinalIgnoreCase)))
                                 return;
                         // Shown text is typed as text ('07 stays 07), so Excel keeps it as it is.
                         double d = GradeKit.ParseD(v, double.NaN);
