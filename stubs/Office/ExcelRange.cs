@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace OfficeStandIns
 {
@@ -90,11 +91,25 @@ namespace OfficeStandIns
             set { Each(c => Put(c, value)); }
         }
 
-        /// <summary>"=..." for a formula, else the constant as text.</summary>
+        /// <summary>"=..." for a formula, else the constant as text. A formula set on several cells
+        /// moves its relative references with each cell, as Excel does.</summary>
         public object Formula
         {
             get { return Common(c => c.Formula ?? ExcelCalc.Constant(c.Value)); }
-            set { Each(c => Put(c, value)); }
+            set { Each(c => Put(c, Shift(value, c.Row - Rect.R1, c.Col - Rect.C1))); }
+        }
+
+        // A reference's parts without $ move by dr rows and dc columns; text in quotes stays.
+        static object Shift(object v, int dr, int dc)
+        {
+            string s = v as string;
+            if (s == null || !s.StartsWith("=")) return v;
+            var parts = s.Split('"');
+            for (int i = 0; i < parts.Length; i += 2)
+                parts[i] = Regex.Replace(parts[i], @"(?<![A-Za-z0-9_$])(\$?)([A-Za-z]{1,3})(\$?)([0-9]+)(?![A-Za-z0-9_(])", m =>
+                    m.Groups[1].Value + XRect.ColName(XRect.ColIndex(m.Groups[2].Value) + (m.Groups[1].Value == "" ? dc : 0))
+                    + m.Groups[3].Value + (int.Parse(m.Groups[4].Value) + (m.Groups[3].Value == "" ? dr : 0)));
+            return string.Join("\"", parts);
         }
 
         /// <summary>What the cell shows: the value through its number format.</summary>

@@ -41,6 +41,7 @@ namespace ObdeLor.OfficeTrainer.Tests
             Q("column_hidden", "Z", ""); Q("column_autofit", "A", "");
             Q("cell_value", "B7", "42"); Q("cell_display", "C7", "07"); Q("cell_formula", "D3", "B3*2");
             Q("cell_formula_func", "D2:D3", "SUM", "=SUM(B2:C2)"); Q("cell_value", "D2", "83", null, true);
+            Q("cell_value", "D3", "68", null, true);   // as exercise 201's Q3; D3 = 65+3 once the formula moves down
             Q("cell_formula_exact", "D4", "=B4+C4"); Q("cell_formula_absolute", "D5", "");
             Q("cell_bold", "A1:C1", ""); Q("cell_italic", "G1", ""); Q("cell_strike", "G2", "");
             Q("cell_superscript", "G3", ""); Q("cell_subscript", "G4", ""); Q("cell_underline", "G5", "");
