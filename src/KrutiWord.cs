@@ -79,13 +79,13 @@ namespace ObdeLor.OfficeTrainer
                         OfficeLate.Set(dup, "End", e0 - tail);
                         txt = txt.Substring(0, txt.Length - tail);
                     }
-                    if (!HasDeva(txt)) continue;
+                    if (!HasDeva(txt)) { latinRanges.Add(new[] { ToInt(OfficeLate.Get(dup, "Start")), ToInt(OfficeLate.Get(dup, "End")) }); continue; }
                     List<int[]> thisln;
                     string kd = ToKruti(txt, out thisln);
                     // Start is read before Text is replaced, because the latin offsets are
                     // relative to where the new text begins.
                     int p0 = ToInt(OfficeLate.Get(dup, "Start"));
-                    if (!OfficeLate.Set(dup, "Text", kd)) { skip++; continue; }
+                    if (!OfficeLate.Set(dup, "Text", kd)) { skip++; latinRanges.Add(new[] { p0, p0 + txt.Length }); continue; }
                     any = true; done++;
                     // These positions assume that paragraphs after this one do not shift. That
                     // holds only when the Kruti Dev text has the same length as the Unicode text
