@@ -101,7 +101,7 @@ namespace ObdeLor.OfficeTrainer {
                     HasExcel = d.HasExcel, HasPpt = d.HasPpt,
                     Exam = d.Custom ? (d.ExamCode ?? ProgressStore.ExamCode()) : null,
                     MaxTotal = d.Custom ? d.MaxTotal() : (25.0 * ((d.HasHindi ? 1 : 0) + (d.HasEnglish ? 1 : 0)
-                        + (d.HasWord ? 1 : 0) + (d.HasExcel ? 1 : 0)))
+                        + (d.HasWord ? 1 : 0) + (d.HasExcel ? 1 : 0) + (d.HasPpt ? 1 : 0)))
                 };
                 string json = Path.Combine(Dir, key + ".json");
                 File.WriteAllText(json + ".tmp", JsonConvert.SerializeObject(me, Formatting.Indented, Js), Encoding.UTF8);
