@@ -1233,7 +1233,7 @@ namespace ObdeLor.OfficeTrainer {
 				string style = vk;
 				int start = -1;
 				int at = style.IndexOf("@", StringComparison.Ordinal);
-				if (at > 0) { start = Int(style.Substring(at + 1), -1); style = style.Substring(0, at); }
+				if (at >= 0) { start = Int(style.Substring(at + 1), -1); style = style.Substring(0, at); }
 				// A value of the form "style@start", for example "upper_roman@3", also requires
 				// StartValue 3. A list with no StartValue is read as starting at 1.
 				if (start > 0 && Int(G(bl, "StartValue"), 1) != start) return false;

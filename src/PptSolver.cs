@@ -587,9 +587,9 @@ namespace ObdeLor.OfficeTrainer
                 case "ppt_numbering":
                     string num = k1; int start = -1;
                     // A suffix "@N" sets the first number: "lower_roman@3" gives style 6 starting
-                    // at 3. A leading '@' (at = 0) is not treated as a suffix.
+                    // at 3, and "@3" alone the default style starting at 3.
                     int at = num.IndexOf('@');
-                    if (at > 0)
+                    if (at >= 0)
                     {
                         start = GradeKit.Int(num.Substring(at + 1), -1);
                         num = num.Substring(0, at);
