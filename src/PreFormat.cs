@@ -433,14 +433,14 @@ namespace ObdeLor.OfficeTrainer
                 string line = (raw ?? "").Trim();
                 if (line.StartsWith("[[FMT", StringComparison.OrdinalIgnoreCase))
                 {
-                    // The text after "[[FMT" is taken as is, so "[[FMT: A1|bold]]" gives the range
-                    // ": A1", which becomes "A1" after the ':' and space are trimmed. Without a
+                    // The text after "[[FMT" is taken as is, except that a leading ':' and spaces
+                    // are trimmed, so "[[FMT: A1|bold]]" gives the range "A1". Without a
                     // '|', the first space separates the range from the spec, as in "[[FMT A1
                     // bold]]".
                     string arg = line.Substring(5);
                     int close = arg.LastIndexOf("]]", StringComparison.Ordinal);
                     if (close >= 0) arg = arg.Substring(0, close);
-                    arg = arg.Trim();
+                    arg = arg.Trim().TrimStart(':').Trim();
                     string range, spec;
                     int bar = arg.IndexOf('|');
                     if (bar >= 0) { range = arg.Substring(0, bar).Trim(); spec = arg.Substring(bar + 1); }
