@@ -916,7 +916,7 @@ namespace ObdeLor.OfficeTrainer
                 case "chart_added": return "कोई भी Chart";
                 case "equation_added": return "कोई भी Equation";
 
-                case "hyperlink_added": return "'" + ph + "' पर " + (v == "" ? "Hyperlink" : "www." + v.Replace("www.", "") + " का Hyperlink");
+                case "hyperlink_added": return "'" + ph + "' पर " + (v == "" ? "Hyperlink" : (v.Contains("://") ? v : "www." + v.Replace("www.", "")) + " का Hyperlink");
                 case "footnote_added": return pref + " पर Footnote '" + v + "'";
                 case "endnote_added": return pref + " पर Endnote '" + v + "'";
                 case "comment_added": return "'" + ph + "' पर Comment '" + v + "'";

@@ -624,7 +624,7 @@ namespace ObdeLor.OfficeTrainer
                 case "smartart_added": return atEnd + " → Insert → Illustrations group → SmartArt → कोई भी graphic → OK।";
                 case "chart_added": return atEnd + " → Insert → Illustrations group → Chart → कोई भी chart → OK (खुली Excel window बंद कर दें)।";
                 case "equation_added": return atEnd + " → Insert → Symbols group → Equation (π) के तीर ▾ → कोई भी equation।";
-                case "hyperlink_added": return selPhrase + " → Insert → Links group → " + link + " → Address में " + (v == "" ? "कोई भी website" : "www." + v.Replace("www.", "")) + " → OK।";
+                case "hyperlink_added": return selPhrase + " → Insert → Links group → " + link + " → Address में " + (v == "" ? "कोई भी website" : v.Contains("://") ? v : "www." + v.Replace("www.", "")) + " → OK।";
                 case "footnote_added": return "पैरा " + p + " के आखिरी अक्षर के बाद click करें → References → Footnotes group → 'Insert Footnote' → नीचे '" + v + "' टाइप करें।";
                 case "endnote_added": return "पैरा " + p + " के आखिरी अक्षर के बाद click करें → References → Footnotes group → 'Insert Endnote' → '" + v + "' टाइप करें।";
                 // A comment anchors on the phrase when one is given, otherwise on a click in the
