@@ -326,12 +326,12 @@ namespace ObdeLor.OfficeTrainer
             {
                 // Group 3 is the first number after the paragraph word; group 4 holds any list or
                 // range that follows it.
-                int n = int.Parse(m.Groups[3].Value);
+                int n = ParseDigits(m.Groups[3].Value);
                 set.Add(n);
                 // Example: "para 2 और 3" with offset 5 becomes "para 7 और 8", and found is {2, 3}.
                 string rest = Regex.Replace(m.Groups[4].Value, @"\d+", delegate (Match x)
                 {
-                    int k = int.Parse(x.Value);
+                    int k = ParseDigits(x.Value);
                     set.Add(k);
                     return (k + offset).ToString();
                 });
@@ -339,6 +339,14 @@ namespace ObdeLor.OfficeTrainer
             });
             found = set;
             return t;
+        }
+
+        // Reads a run of decimal digits from any script that \d matches.
+        private static int ParseDigits(string digits)
+        {
+            int n = 0;
+            foreach (char c in digits) n = checked(n * 10 + (int)char.GetNumericValue(c));
+            return n;
         }
 
         // -- ordering / sizing -----------------------------------------------------------
