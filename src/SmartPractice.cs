@@ -425,15 +425,23 @@ namespace ObdeLor.OfficeTrainer
             {
                 // Every number in the list is shifted. For example, "Paragraph 2 and 3" with
                 // offset 5 becomes "Paragraph 7 and 8".
-                int first = int.Parse(m.Groups[3].Value); nums.Add(first);
+                int first = ParseDigits(m.Groups[3].Value); nums.Add(first);
                 string rest = Regex.Replace(m.Groups[4].Value, @"\d+", delegate(Match n)
                 {
-                    int v = int.Parse(n.Value); nums.Add(v); return (v + offset).ToString();
+                    int v = ParseDigits(n.Value); nums.Add(v); return (v + offset).ToString();
                 });
                 return m.Groups[1].Value + m.Groups[2].Value + (first + offset) + rest;
             });
             found = nums;
             return t;
+        }
+
+        // reads a run of decimal digits from any script that \d matches
+        private static int ParseDigits(string s)
+        {
+            int v = 0;
+            foreach (char c in s) v = v * 10 + (int)char.GetNumericValue(c);
+            return v;
         }
 
         /// <summary>

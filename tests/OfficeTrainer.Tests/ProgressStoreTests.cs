@@ -68,6 +68,7 @@ namespace ObdeLor.OfficeTrainer.Tests
         public void Smart_practice_takes_only_open_questions_and_a_right_answer_closes_them()
         {
             var specs = new List<QuestionSpec> { Q(1, "shading_para", 1), Q(2, "border_para", 2), Q(3, "tab_stop_para", 1) };
+            specs[1].text = "पैरा २ पर border लगाएँ";      // a Hindi text may write its number in Devanagari digits
             var pool = new List<ExerciseInfo> { new ExerciseInfo { id = 8201, type = "word", title = "Word 8201",
                 paragraphs = new List<string> { "Pehla para.", "Doosra para." }, questions = specs } };
             Word(8201, "practice", specs, null, true, false, true);
