@@ -445,9 +445,9 @@ namespace ObdeLor.OfficeTrainer
             endBtn.FlatAppearance.BorderColor = Color.FromArgb(120, 120, 120);
             endBtn.FlatAppearance.BorderSize = 1;
             endBtn.Click += delegate { Submit(false); };
-            // This runs while the constructor builds the UI. LiveMode set afterwards through its
-            // property doesn't reach this check.
-            if (LiveMode) endBtn.Visible = false;   // teacher ends the live test from the class panel
+            // This check waits for Shown, so LiveMode set after construction through its
+            // property still reaches it.
+            Shown += delegate { if (LiveMode) endBtn.Visible = false; };   // teacher ends the live test from the class panel
             btnBar.Resize += delegate { endBtn.Location = new Point((btnBar.Width - endBtn.Width) / 2, 16); };
             btnBar.Controls.Add(endBtn);
 
@@ -868,7 +868,8 @@ namespace ObdeLor.OfficeTrainer
         private void Submit(bool byTimer)
         {
             // The guard makes Submit run at most once. The timer can reach zero while the confirm
-            // box is still open; that tick submits, and a later "Yes" then returns here.
+            // box is still open; that tick submits, and a later "Yes" then returns at the check
+            // after the box.
             if (this._submitted || this._closing || this.IsDisposed) return;
             // Only a manual end outside live mode asks for confirmation. Timer expiry always
             // submits without asking.
@@ -876,6 +877,7 @@ namespace ObdeLor.OfficeTrainer
                 MessageBox.Show(this, "क्या आप test समाप्त करना चाहते हैं?\nइसके बाद दोबारा type नहीं कर पाएँगे।",
                     "End Typing Test", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return;
+            if (this._submitted || this._closing || this.IsDisposed) return;
 
             // The flag is set before grading and closing, so a timer tick or a second click during
             // this work returns at the guard above.

@@ -983,6 +983,8 @@ namespace ObdeLor.OfficeTrainer
                     "क्या आप test समाप्त करना चाहते हैं?\nइसके बाद दोबारा type नहीं कर पाएँगे।", "End Typing Test",
                     MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (rs != DialogResult.Yes) return;
+                // The timer may have submitted while the box was open.
+                if (_submitted || _closing || IsDisposed) return;
             }
             // The flag is set before grading, so a later timer tick or a second click returns at
             // the guard above instead of grading twice.
