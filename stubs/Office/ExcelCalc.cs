@@ -90,8 +90,8 @@ namespace OfficeStandIns
                 object a = Mul();
                 for (;;)
                 {
-                    if (Eat('+')) a = Math2(a, Mul(), '+');
-                    else if (Eat('-')) a = Math2(a, Mul(), '-');
+                    if (Eat('+')) a = Arith(a, Mul(), '+');
+                    else if (Eat('-')) a = Arith(a, Mul(), '-');
                     else return a;
                 }
             }
@@ -101,8 +101,8 @@ namespace OfficeStandIns
                 object a = Pow();
                 for (;;)
                 {
-                    if (Eat('*')) a = Math2(a, Pow(), '*');
-                    else if (Eat('/')) a = Math2(a, Pow(), '/');
+                    if (Eat('*')) a = Arith(a, Pow(), '*');
+                    else if (Eat('/')) a = Arith(a, Pow(), '/');
                     else return a;
                 }
             }
@@ -110,17 +110,17 @@ namespace OfficeStandIns
             object Pow()
             {
                 object a = Unary();
-                while (Eat('^')) a = Math2(a, Unary(), '^');
+                while (Eat('^')) a = Arith(a, Unary(), '^');
                 return a;
             }
 
             // As in Excel, a sign binds tighter than ^, so -2^2 is 4.
             object Unary()
             {
-                if (Eat('-')) return Math2(0d, Unary(), '-');
+                if (Eat('-')) return Arith(0d, Unary(), '-');
                 if (Eat('+')) return Unary();
                 object v = Primary();
-                while (Eat('%')) v = Math2(v, 100d, '/');
+                while (Eat('%')) v = Arith(v, 100d, '/');
                 return v;
             }
 
@@ -190,7 +190,7 @@ namespace OfficeStandIns
                 return c == null ? null : Value(_ws, c);
             }
 
-            object Math2(object a, object b, char op)
+            object Arith(object a, object b, char op)
             {
                 object x = Num(Scalar(a)), y = Num(Scalar(b));
                 if (x is XlErr) return x;

@@ -90,7 +90,7 @@ namespace ObdeLor.PortalStandIn
             {
                 string ep = c.Request.Url.AbsolutePath;
                 ep = ep.Substring(ep.LastIndexOf('/') + 1);
-                if (ep == "update_file.php") { File_(c); return; }
+                if (ep == "update_file.php") { UpdateFile(c); return; }
                 string body;
                 using (var sr = new StreamReader(c.Request.InputStream, Encoding.UTF8)) body = sr.ReadToEnd();
                 var form = Form(body + "&" + c.Request.Url.Query.TrimStart('?'));
@@ -380,7 +380,7 @@ namespace ObdeLor.PortalStandIn
             return false;
         }
 
-        void File_(HttpListenerContext c)
+        void UpdateFile(HttpListenerContext c)
         {
             JObject u = DataObj("update.json");
             Send(c, 200, "application/octet-stream", File.ReadAllBytes(Path.Combine(_data, (string)u["file"])));
