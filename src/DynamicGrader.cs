@@ -505,13 +505,13 @@ namespace ObdeLor.OfficeTrainer
 
                 case "page_number_format":
                 {
-                    int on = GradeKit.Int(GradeKit.G(GradeKit.G(GradeKit.I(GradeKit.G(Sec(x, 1), "Footers"), 1), "PageNumbers"), "NumberStyle"), -1);
-                    x.See("numberStyle=" + on);
-                    if (vk == "upper_roman") return on == 1;
-                    if (vk == "lower_roman") return on == 2;
-                    if (vk == "upper_letter") return on == 3;
-                    if (vk == "lower_letter") return on == 4;
-                    return on == 0; // arabic
+                    int style = GradeKit.Int(GradeKit.G(GradeKit.G(GradeKit.I(GradeKit.G(Sec(x, 1), "Footers"), 1), "PageNumbers"), "NumberStyle"), -1);
+                    x.See("numberStyle=" + style);
+                    if (vk == "upper_roman") return style == 1;
+                    if (vk == "lower_roman") return style == 2;
+                    if (vk == "upper_letter") return style == 3;
+                    if (vk == "lower_letter") return style == 4;
+                    return style == 0; // arabic
                 }
 
                 case "page_number_start":
@@ -890,8 +890,8 @@ namespace ObdeLor.OfficeTrainer
 
                     // the phrase may sit in exactly one other paragraph of the document
                     int total = GradeKit.Int(GradeKit.P(x.Doc, "Paragraphs", "Count"), 0);
-                    int hits = -1, where = 0;
-                    for (int q = 1; q <= total && q <= 600 && where < 2; q++)
+                    int hitPara = -1, hitCount = 0;
+                    for (int q = 1; q <= total && q <= 600 && hitCount < 2; q++)
                     {
                         if (q == para) continue;
                         object other = Body(x, q);
@@ -900,16 +900,16 @@ namespace ObdeLor.OfficeTrainer
                         string t = Text(other);
                         if (!HasEither(x, t, phrase)) continue;
 
-                        where++; hits = q;
+                        hitCount++; hitPara = q;
                     }
-                    if (where == 1)
+                    if (hitCount == 1)
                     {
-                        x.See("para " + para + " me nahi, para " + hits + " me mila");
-                        _hitPara = hits;
-                        hit = ScanAny(x, Body(x, hits), phrase, ok);
+                        x.See("para " + para + " me nahi, para " + hitPara + " me mila");
+                        _hitPara = hitPara;
+                        hit = ScanAny(x, Body(x, hitPara), phrase, ok);
                         if (hit < 0) return false;
                     }
-                    else if (where > 1) x.See("phrase kai paragraph me — andaza nahi");
+                    else if (hitCount > 1) x.See("phrase kai paragraph me — andaza nahi");
                 }
                 n = hit;
             }
@@ -1129,10 +1129,10 @@ namespace ObdeLor.OfficeTrainer
 
             // complex-script text is also measured by SizeBi
             bool hasCs = HasComplexScript(Text(r));
-            double big = hasCs ? GradeKit.N(GradeKit.G(f, "SizeBi"), double.NaN) : double.NaN;
-            x.See("size=" + size + (hasCs ? " sizeBi=" + big : ""));
+            double sizeBi = hasCs ? GradeKit.N(GradeKit.G(f, "SizeBi"), double.NaN) : double.NaN;
+            x.See("size=" + size + (hasCs ? " sizeBi=" + sizeBi : ""));
             if (GradeKit.Near(size, w, 0.01)) return true;
-            return hasCs && GradeKit.Near(big, w, 0.01);
+            return hasCs && GradeKit.Near(sizeBi, w, 0.01);
         }
 
         private static bool HasComplexScript(string t)

@@ -482,11 +482,10 @@ namespace ObdeLor.OfficeTrainer {
                     // that holds the merged content.
                     return MergedAsOne(x, rng) && GradeKit.Int(GradeKit.G(GradeKit.I(GradeKit.G(rng, "Cells"), 1), "HorizontalAlignment"), 0) == GradeKit.XLC.XlCenter;
                 case "merge_across": {
-                        // Despite its name this is a row count: each row of the range must be
-                        // merged into one area of its own.
-                        int cols = GradeKit.Int(GradeKit.P(rng, "Rows", "Count"), 0);
-                        if (cols < 1) return false;
-                        for (int r = 1; r <= cols; r++)
+                        // Each row of the range must be merged into one area of its own.
+                        int rows = GradeKit.Int(GradeKit.P(rng, "Rows", "Count"), 0);
+                        if (rows < 1) return false;
+                        for (int r = 1; r <= rows; r++)
                             if (!MergedAsOne(x, GradeKit.I(GradeKit.G(rng, "Rows"), r))) return false;
                         return true;
                     }

@@ -113,18 +113,18 @@ namespace ObdeLor.OfficeTrainer {
 
         private static List<object> Charts(Ctx x) {
             var list = new List<object>();
-            object sheet = GradeKit.C(x.Ws, "ChartObjects");
-            int n = GradeKit.Int(GradeKit.G(sheet, "Count"), 0);
+            object chartObjects = GradeKit.C(x.Ws, "ChartObjects");
+            int n = GradeKit.Int(GradeKit.G(chartObjects, "Count"), 0);
             for (int i = 1; i <= n; i++) {
-                object ch = GradeKit.G(GradeKit.I(sheet, i), "Chart");
+                object ch = GradeKit.G(GradeKit.I(chartObjects, i), "Chart");
                 if (ch != null) list.Add(ch);
             }
             // Chart sheets are added after embedded charts, so AnyChart also sees a chart that was
             // moved to its own sheet.
-            object wb = GradeKit.G(x.Wb, "Charts");          // moved to its own sheet
-            n = GradeKit.Int(GradeKit.G(wb, "Count"), 0);
+            object chartSheets = GradeKit.G(x.Wb, "Charts");          // moved to its own sheet
+            n = GradeKit.Int(GradeKit.G(chartSheets, "Count"), 0);
             for (int i = 1; i <= n; i++) {
-                object ch = GradeKit.I(wb, i);
+                object ch = GradeKit.I(chartSheets, i);
                 if (ch != null) list.Add(ch);
             }
             return list;

@@ -454,11 +454,11 @@ namespace ObdeLor.OfficeTrainer
             // Raw only feeds ToString for the log.
             if (!double.IsNaN(d)) c.Raw = (long)d;
 
-            int mode; double t;
+            int theme; double t;
             // A theme-tagged Font.Color overrides whatever TextColor reported, including None.
-            if (DecodeWordTheme(d, out mode, out t))
+            if (DecodeWordTheme(d, out theme, out t))
             {
-                c.Theme = mode; c.None = false;
+                c.Theme = theme; c.None = false;
                 // Low 16 bits all 0xFF means neither brightness nor shade was set. The tint is
                 // then unknown, so any tint of that theme matches.
                 if ((((long)d) & 0xFFFFL) != 0xFFFFL) { c.Tint = t; c.TintKnown = true; }

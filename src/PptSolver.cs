@@ -648,7 +648,7 @@ namespace ObdeLor.OfficeTrainer
                 case "ppt_char_spacing":
                     // Named spacings are point values. Anything else is read as a number with "pt"
                     // removed, default 2.
-                    float all = k1 == "tight" ? -1.5f : k1 == "loose" ? 3f
+                    float spacing = k1 == "tight" ? -1.5f : k1 == "loose" ? 3f
                               : k1 == "very_tight" ? -3f : k1 == "very_loose" ? 6f
                               : k1 == "expanded" ? 2f : k1 == "condensed" ? -1f
                               : (float)GradeKit.ParseD(v1.Replace("pt", ""), 2);
@@ -656,7 +656,7 @@ namespace ObdeLor.OfficeTrainer
                     {
                         object tf2 = Shape2For(r);
                         if (tf2 == null) throw new SolveSkip("TextFrame2 nahi");
-                        GradeKit.S(GradeKit.G(tf2, "Font"), "Spacing", all);
+                        GradeKit.S(GradeKit.G(tf2, "Font"), "Spacing", spacing);
                     }
                     break;
 
@@ -973,14 +973,14 @@ namespace ObdeLor.OfficeTrainer
                     break;
                 /* ──────────── Insert group ──────────── */
                 case "ppt_shape":
-                    object ok = GradeKit.G(SlideFor(pres, ids, sn), "Shapes");
-                    if (k1 == "line") { GradeKit.C(ok, "AddLine", 600f, 300f, 800f, 300f); break; }
+                    object shapes = GradeKit.G(SlideFor(pres, ids, sn), "Shapes");
+                    if (k1 == "line") { GradeKit.C(shapes, "AddLine", 600f, 300f, 800f, 300f); break; }
                     int mso;
                     // Empty or "any" means a rectangle. "line" was already handled through
                     // AddLine, since it is drawn differently.
                     if (!PptDynamicGrader.SHAPES.TryGetValue(k1 == "" || k1 == "any" ? "rectangle" : k1, out mso))
                         throw new SolveSkip("✗ shape '" + v1 + "' samajh nahi aaya");
-                    GradeKit.C(ok, "AddShape", mso, 600f, 300f, 120f, 90f);
+                    GradeKit.C(shapes, "AddShape", mso, 600f, 300f, 120f, 90f);
                     break;
                 case "ppt_textbox":
                     object tb = GradeKit.C(GradeKit.G(SlideFor(pres, ids, sn), "Shapes"),

@@ -62,10 +62,10 @@ namespace ObdeLor.OfficeTrainer
                     // open at 100 and close at 150 leave the body at 100–140.
                     int start = b.Open, end = b.Close - (Open.Length + 1);
                     // Argument 1 splits cells at tabs; the rows follow paragraphs.
-                    object block = OfficeLate.Call(OfficeLate.Call(doc, "Range", start, end),
+                    object table = OfficeLate.Call(OfficeLate.Call(doc, "Range", start, end),
                                                    "ConvertToTable", 1, b.Rows, b.Cols);
-                    if (block == null) continue;
-                    object borders = OfficeLate.Get(block, "Borders");
+                    if (table == null) continue;
+                    object borders = OfficeLate.Get(table, "Borders");
                     OfficeLate.Set(borders, "Enable", 1);
                     OfficeLate.Set(borders, "OutsideLineStyle", 1);
                     OfficeLate.Set(borders, "InsideLineStyle", 1);
@@ -74,7 +74,7 @@ namespace ObdeLor.OfficeTrainer
                     for (int s = -1; s >= -6; s--)
                         OfficeLate.Set(OfficeLate.Call(borders, "Item", s), "LineStyle", 1);
                     // flush rows: no space before or after
-                    object pf = OfficeLate.GetPath(block, new[] { "Range", "ParagraphFormat" });
+                    object pf = OfficeLate.GetPath(table, new[] { "Range", "ParagraphFormat" });
                     OfficeLate.Set(pf, "SpaceAfter", 0f); OfficeLate.Set(pf, "SpaceBefore", 0f);
                     done++;
                 }
