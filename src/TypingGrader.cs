@@ -194,12 +194,12 @@ namespace ObdeLor.OfficeTrainer
             public double IgnorePercent;       // error %age to discard before speed/accuracy
             public string ErrorBase   = "typed"; // typed | passage | units
             public string MarksMode   = "per_word"; // per_word | slab | deduct | wpm_linear | none
-            public double PerWordEn   = 0.05;
-            public double PerWordHi   = 0.0625;
-            public double MaxEn       = 25;
-            public double MaxHi       = 25;
-            public double PassEn      = 9;
-            public double PassHi      = 9;
+            public double PerWordEn   = MarksPerWordEnglish;
+            public double PerWordHi   = MarksPerWordHindi;
+            public double MaxEn       = MaxMarks;
+            public double MaxHi       = MaxMarks;
+            public double PassEn      = PassMarks;
+            public double PassHi      = PassMarks;
             public double DeductEn;                    // English deduction per mistake in deduct mode
             public double DeductHi;
             public double FactorEn;                    // English marks/net-WPM in wpm_linear mode
@@ -432,9 +432,9 @@ namespace ObdeLor.OfficeTrainer
                 // Each wrong word removes its typed length, scaled down when its weight is below
                 // 1; omissions carry no typed text and so cost nothing here.
                 foreach (WordResult x in ds) if (x.Weight > 0 && x.TypedRaw != null) wrongKeys += x.TypedRaw.Length * Math.Min(1d, x.Weight);
-                double netked = byKeys ? (strokes.Length - wrongKeys) / cpw
+                double netUnits = byKeys ? (strokes.Length - wrongKeys) / cpw
                                        : r.TypedWords - ds.FindAll(d => d.Weight > 0 && d.Typed != null).Count;
-                r.NetWpm = Math.Max(0, netked) / minutes;
+                r.NetWpm = Math.Max(0, netUnits) / minutes;
             }
             else r.NetWpm = Math.Max(0, gross - r.Mistakes * Math.Max(0, R.PenaltyUnits)) / minutes;
             // Any unrecognised error base falls back to words typed.
@@ -477,19 +477,19 @@ namespace ObdeLor.OfficeTrainer
             r.RuleLines.Clear();
             // Pass starts true and each configured condition can only lower it; with none
             // configured the attempt is a practice and passes.
-            bool any = true;
+            bool allMet = true;
             int minw = hindi ? R.MinWordsHi : R.MinWordsEn;
-            if (minw > 0) { bool ok = r.TypedWords >= minw; r.Evaluated = ok; r.RuleLines.Add("Typed words " + r.TypedWords + (ok ? " ≥ " : " < ") + minw + (ok ? "  ✓" : "  ✗ (जाँचा ही नहीं जाता)")); any &= ok; }
+            if (minw > 0) { bool ok = r.TypedWords >= minw; r.Evaluated = ok; r.RuleLines.Add("Typed words " + r.TypedWords + (ok ? " ≥ " : " < ") + minw + (ok ? "  ✓" : "  ✗ (जाँचा ही नहीं जाता)")); allMet &= ok; }
             // Marks are a pass condition only outside speed mode and only when a marks mode and
             // pass marks are set.
-            if (!r.WpmMode && mode != "none" && r.PassMarks > 0) { bool ok = r.Marks + 1e-9 >= r.PassMarks; r.RuleLines.Add("Marks " + r.Marks.ToString("0.00") + (ok ? " ≥ " : " < ") + r.PassMarks.ToString("0.##") + (ok ? "  ✓" : "  ✗")); any &= ok; }
-            if (r.QualifyWpm > 0) { bool ok = r.NetWpm + 1e-9 >= r.QualifyWpm; r.RuleLines.Add("Net Speed " + r.NetWpm.ToString("0.##") + (ok ? " ≥ " : " < ") + r.QualifyWpm + " WPM" + (ok ? "  ✓" : "  ✗")); any &= ok; }
+            if (!r.WpmMode && mode != "none" && r.PassMarks > 0) { bool ok = r.Marks + 1e-9 >= r.PassMarks; r.RuleLines.Add("Marks " + r.Marks.ToString("0.00") + (ok ? " ≥ " : " < ") + r.PassMarks.ToString("0.##") + (ok ? "  ✓" : "  ✗")); allMet &= ok; }
+            if (r.QualifyWpm > 0) { bool ok = r.NetWpm + 1e-9 >= r.QualifyWpm; r.RuleLines.Add("Net Speed " + r.NetWpm.ToString("0.##") + (ok ? " ≥ " : " < ") + r.QualifyWpm + " WPM" + (ok ? "  ✓" : "  ✗")); allMet &= ok; }
             double maxErr = hindi ? R.MaxErrPctHi : R.MaxErrPctEn;
-            if (maxErr > 0) { bool ok = r.ErrorPercent <= maxErr + 1e-9; r.RuleLines.Add("Error " + r.ErrorPercent.ToString("0.##") + "%" + (ok ? " ≤ " : " > ") + maxErr.ToString("0.##") + "%" + (ok ? "  ✓" : "  ✗")); any &= ok; }
+            if (maxErr > 0) { bool ok = r.ErrorPercent <= maxErr + 1e-9; r.RuleLines.Add("Error " + r.ErrorPercent.ToString("0.##") + "%" + (ok ? " ≤ " : " > ") + maxErr.ToString("0.##") + "%" + (ok ? "  ✓" : "  ✗")); allMet &= ok; }
             double minAcc = hindi ? R.MinAccHi : R.MinAccEn;
-            if (minAcc > 0) { bool ok = r.Accuracy + 1e-9 >= minAcc; r.RuleLines.Add("Accuracy " + r.Accuracy.ToString("0.#") + "%" + (ok ? " ≥ " : " < ") + minAcc.ToString("0.#") + "%" + (ok ? "  ✓" : "  ✗")); any &= ok; }
-            if (r.RuleLines.Count == 0) { any = true; r.RuleLines.Add("कोई पास-शर्त नहीं (सिर्फ अभ्यास)"); }
-            r.Pass = any;
+            if (minAcc > 0) { bool ok = r.Accuracy + 1e-9 >= minAcc; r.RuleLines.Add("Accuracy " + r.Accuracy.ToString("0.#") + "%" + (ok ? " ≥ " : " < ") + minAcc.ToString("0.#") + "%" + (ok ? "  ✓" : "  ✗")); allMet &= ok; }
+            if (r.RuleLines.Count == 0) { allMet = true; r.RuleLines.Add("कोई पास-शर्त नहीं (सिर्फ अभ्यास)"); }
+            r.Pass = allMet;
             var conds = new List<string>();
             if (minw > 0) conds.Add("कम से कम " + minw + " शब्द");
             if (!r.WpmMode && mode != "none" && r.PassMarks > 0) conds.Add("Marks ≥ " + r.PassMarks.ToString("0.##"));
