@@ -405,8 +405,7 @@ namespace ObdeLor.OfficeTrainer
 
                 case "line_break_added":
                 {
-                    string s = Text(Body(x, p));
-                    return s.IndexOf((char)11) >= 0;
+                    return Text(Body(x, p)).IndexOf((char)11) >= 0;
                 }
 
                 case "word_count_min":
@@ -1506,7 +1505,7 @@ namespace ObdeLor.OfficeTrainer
             int type = GradeKit.Int(GradeKit.G(lf, "ListType"), (int)WdListType.wdListNoNumbering);
             string ls = "";
             object levels = GradeKit.P(lf, "ListTemplate", "ListLevels");
-            object lv = GradeKit.I(levels, (int)Math.Max(1, GradeKit.Int(GradeKit.G(lf, "ListLevelNumber"), 1)));
+            object lv = GradeKit.I(levels, Math.Max(1, GradeKit.Int(GradeKit.G(lf, "ListLevelNumber"), 1)));
             // the glyph comes from the level's NumberFormat, else from ListString
             if (lv != null) ls = GradeKit.Str(GradeKit.G(lv, "NumberFormat"));
             if (ls == "") ls = GradeKit.Str(GradeKit.G(lf, "ListString"));
@@ -1541,7 +1540,7 @@ namespace ObdeLor.OfficeTrainer
             if (want == "" || want == "any") return true;
 
             object lv = GradeKit.I(GradeKit.P(lf, "ListTemplate", "ListLevels"),
-                                   (int)Math.Max(1, GradeKit.Int(GradeKit.G(lf, "ListLevelNumber"), 1)));
+                                   Math.Max(1, GradeKit.Int(GradeKit.G(lf, "ListLevelNumber"), 1)));
             int style = GradeKit.Int(GradeKit.G(lv, "NumberStyle"), -1);
             string fmt = GradeKit.Str(GradeKit.G(lv, "NumberFormat"));
             string listString = GradeKit.Str(GradeKit.G(lf, "ListString"));
@@ -1882,7 +1881,7 @@ namespace ObdeLor.OfficeTrainer
             if (fc.Bgr >= 0 && (fvis == -1 || !near_white)) hits.Add(fc);
 
             var sb = new StringBuilder();
-            foreach (GradeKit.Clr c in hits) sb.Append((object)c).Append("; ");
+            foreach (GradeKit.Clr c in hits) sb.Append(c).Append("; ");
             x.See("pageColor candidates=[" + sb + "] fill.visible=" + fvis + " fill=" + fc + " xml:" + shown);
 
             foreach (GradeKit.Clr c in hits)

@@ -85,8 +85,7 @@ namespace ObdeLor.OfficeTrainer
                 // After the swap, the moved 'f' sits after idx, so the search restarts at idx-2,
                 // before the unit that now holds idx. This keeps an 'f' from being picked up
                 // twice.
-                int prev = idx - 2 < 0 ? -1 : t.LastIndexOf('f', idx - 2);
-                idx = prev;
+                idx = idx - 2 < 0 ? -1 : t.LastIndexOf('f', idx - 2);
             }
             t = t.Replace("f", "ि").Trim();
             // reph (Z) ko pehle wale akshar ke shuru mein 'j~' banakar lao - matra/ि ke peechhe

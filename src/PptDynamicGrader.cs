@@ -648,8 +648,7 @@ namespace ObdeLor.OfficeTrainer {
 				case "ppt_shadow":
 					return AllRuns(x, Targets(x, sn, ph), "shadow", r => Str(P(r, "Font", "Shadow")), r => Tri(P(r, "Font", "Shadow")));
 				case "ppt_strike": {
-					Ctx app = x;
-					return StrikeIs(app, Targets(x, sn, ph), vk == "double" ? 2 : 1);
+					return StrikeIs(x, Targets(x, sn, ph), vk == "double" ? 2 : 1);
 				}
 				case "ppt_subscript":
 					return AllRuns(x, Targets(x, sn, ph), "baseline", r => Str(P(r, "Font", "BaselineOffset")), r => N(P(r, "Font", "BaselineOffset"), 0) < -0.01);
@@ -832,9 +831,8 @@ namespace ObdeLor.OfficeTrainer {
 					// used rather than the original slide's identity.
 					object now = Slide(x.Pres, sn);
 					string was = now == null ? "" : TitleOf(now);
-					string want = v == "" ? "" : v;
 					x.See("s" + sn + " title='" + Clip(was) + "'");
-					return now != null && Norm(was) == Norm(want);
+					return now != null && Norm(was) == Norm(v);
 				}
 				case "ppt_duplicate": {
 					// v is the title of the slide that was duplicated

@@ -992,9 +992,8 @@ namespace ObdeLor.OfficeTrainer
                 case "ppt_wordart":
                     /* AddTextEffect(PresetTextEffect, Text, Font, Size, Bold, Italic, Left, Top) */
                     object sh2 = GradeKit.G(SlideFor(pres, ids, sn), "Shapes");
-                    object[] ar = new object[] { 0, v1 == "" ? "WordArt" : v1,
-                        "Arial", 36f, 0, 0, 300f, 380f };
-                    GradeKit.C(sh2, "AddTextEffect", ar[0], ar[1], ar[2], ar[3], ar[4], ar[5], ar[6], ar[7]);
+                    GradeKit.C(sh2, "AddTextEffect", 0, v1 == "" ? "WordArt" : v1,
+                        "Arial", 36f, 0, 0, 300f, 380f);
                     break;
                 case "ppt_hyperlink":
                     string addr = v1 == "" ? "https://www.practice.example"
@@ -1055,11 +1054,10 @@ namespace ObdeLor.OfficeTrainer
                 /* ──────────── Slide Show ──────────── */
                 case "ppt_show_type":
                     object sset = GradeKit.G(pres, "SlideShowSettings");
-                    string st = "ShowType";
                     int tt = k1 == "kiosk" ? 3
                            : k1 == "window" ? 2
                            : 1;
-                    GradeKit.S(sset, st, tt);
+                    GradeKit.S(sset, "ShowType", tt);
                     break;
                 case "ppt_show_loop":
                     GradeKit.S(GradeKit.G(pres, "SlideShowSettings"), "LoopUntilStopped", -1);

@@ -267,7 +267,7 @@ namespace ObdeLor.OfficeTrainer
                 {
                     // Unmaximize before resizing: a maximized window snaps
                     // back to the screen and ignores new bounds.
-                    OfficeLate.Set(_word, "WindowState", (int)wdWindowStateNormal);
+                    OfficeLate.Set(_word, "WindowState", wdWindowStateNormal);
                     // Point bounds straight from the working area (DPI-aware conversion).
                     float dx = 96f, dy = 96f;
                     try
