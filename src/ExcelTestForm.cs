@@ -201,7 +201,7 @@ namespace ObdeLor.OfficeTrainer
                                 try { fix.Stop(); fix.Dispose(); } catch { }
                                 return;
                             }
-                            PositionExcelBelowStrip();
+                            PositionExcelBesideStrip();
                         };
                         fix.Start();
                     }
@@ -271,16 +271,16 @@ namespace ObdeLor.OfficeTrainer
 
         // Place the Excel app window in the area to the RIGHT of the patti.
         // Placing can fire Resize again, so calls are serialised.
-        private void PositionExcelBelowStrip()
+        private void PositionExcelBesideStrip()
         {
             if (_placing || _closing || IsDisposed) return;
             _placing = true;
-            try { PositionExcelBelowStripCore(); }
+            try { PositionExcelBesideStripCore(); }
             finally { _placing = false; }
         }
 
         // COM Left/Top/Width/Height takes POINTS (1/72") — convert screen pixels → points.
-        private void PositionExcelBelowStripCore()
+        private void PositionExcelBesideStripCore()
         {
             Rectangle wa = Screen.PrimaryScreen.WorkingArea;
             // The current strip width is used, so a user who resizes the strip pushes Excel's left
@@ -697,7 +697,7 @@ namespace ObdeLor.OfficeTrainer
                 catch { }
                 _embedded = false;
                 DialogRescue.Log("COMPATIBILITY MODE — Excel alag window me");
-                PositionExcelBelowStrip();
+                PositionExcelBesideStrip();
                 StartDialogWatcher();
                 return;
             }
@@ -816,7 +816,7 @@ namespace ObdeLor.OfficeTrainer
                         _repos.Tick += delegate
                         {
                             _repos.Stop();
-                            if (!_closing && !IsDisposed) PositionExcelBelowStrip();
+                            if (!_closing && !IsDisposed) PositionExcelBesideStrip();
                         };
                     }
                     _repos.Stop();
@@ -997,11 +997,11 @@ namespace ObdeLor.OfficeTrainer
                 for (int k = 0; k < results.Count; k++)
                 {
                     double m = ResultForm.MarksFor(k + 1); total += m;
-                    List<CheckOutcome> wch = null;
-                    try { wch = _questions[k].Outcomes; } catch { wch = null; }
+                    List<CheckOutcome> outcomes = null;
+                    try { outcomes = _questions[k].Outcomes; } catch { outcomes = null; }
                     // Earned can be negative for one question. Only the overall sum is clamped to
                     // zero below.
-                    earned += ResultForm.Earned(k + 1, results[k], wch);
+                    earned += ResultForm.Earned(k + 1, results[k], outcomes);
                 }
                 if (earned < 0) earned = 0;
 

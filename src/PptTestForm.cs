@@ -26,10 +26,10 @@ namespace ObdeLor.OfficeTrainer
         private readonly int _minutes;
         private int _secondsLeft;
         /// <summary>
-        /// Holds the PowerPoint Application; _wb holds the presentation built for the exam.
+        /// The PowerPoint Application, and the presentation built for the exam.
         /// </summary>
-        private object _xl;
-        private object _wb;
+        private object _app;
+        private object _pres;
         private bool _embedded;
 
         private readonly List<PptDynamicGrader.PptQuestion> _questions;
@@ -52,12 +52,12 @@ namespace ObdeLor.OfficeTrainer
         public List<string> LiveQuestionTexts { get; private set; }
         public ResultDetails LiveDetails { get; private set; }
         public bool LiveByTimer { get; private set; }
-        private IntPtr _xlHwnd = IntPtr.Zero;          // PowerPoint main window
+        private IntPtr _pptHwnd = IntPtr.Zero;          // PowerPoint main window
 
         // ---- separate-window mode layout ----
         private const int StripWidth = 320;           // question strip width on the left
         private bool _comPlaced;                // PowerPoint window ki CO-ordinates set hui?
-        private bool _placing;                  // PositionPptBelowStrip() vapas-vapas enter na ho
+        private bool _placing;                  // PositionPptBesideStrip() vapas-vapas enter na ho
 
         private IntPtr _foundDocWnd;                    // EnumChildProc() ke paas result store karne ki jagah
 
@@ -83,9 +83,9 @@ namespace ObdeLor.OfficeTrainer
 
         private System.Windows.Forms.Timer _dlgWatch;
         private bool _officeCleaned;
-        private bool _xlWasRunning;
+        private bool _pptWasRunning;
 
-        private int _xlPid;
+        private int _pptPid;
         private NativeMethods.EnumWindowsDelegate _dlgFindCb;
         private bool _dialogFound;
 
@@ -136,9 +136,9 @@ namespace ObdeLor.OfficeTrainer
                 {
                     StartPowerPointAndDeck();
                     TryEmbedPpt();
-                    // Needs _xlPid, which TryEmbedPpt fills from PowerPoint's window, so it must
+                    // Needs _pptPid, which TryEmbedPpt fills from PowerPoint's window, so it must
                     // run after it.
-                    CtrlGuard.Start(true, new[] { _xlPid });
+                    CtrlGuard.Start(true, new[] { _pptPid });
                     ShowQuestion(0);
                     // Queued to run after this handler ends, i.e. after the busy overlay is
                     // disposed, so the overlay cannot take the foreground back from PowerPoint.
@@ -163,7 +163,7 @@ namespace ObdeLor.OfficeTrainer
                                 try { fix.Stop(); fix.Dispose(); } catch { }
                                 return;
                             }
-                            PositionPptBelowStrip();
+                            PositionPptBesideStrip();
                         };
                         fix.Start();
                     }
@@ -193,8 +193,8 @@ namespace ObdeLor.OfficeTrainer
                 {
                     // The owner link set in TryEmbedPpt is dropped first, so PowerPoint's frame is
                     // no longer tied to the exam form when that form is hidden and closed.
-                    if (_xlHwnd != IntPtr.Zero)
-                        NativeMethods.SetWindowLong(_xlHwnd, GWL_HWNDPARENT, IntPtr.Zero);
+                    if (_pptHwnd != IntPtr.Zero)
+                        NativeMethods.SetWindowLong(_pptHwnd, GWL_HWNDPARENT, IntPtr.Zero);
                 }
                 catch { }
                 try
@@ -230,7 +230,7 @@ namespace ObdeLor.OfficeTrainer
 
             Move += (s, e) =>
             {
-                // Only overlay mode follows form moves. In strip mode PositionPptBelowStrip pins
+                // Only overlay mode follows form moves. In strip mode PositionPptBesideStrip pins
                 // the strip to the left edge.
                 if (!_closing && !IsDisposed && !_separate)
                     PositionPptOverHost();
@@ -245,14 +245,14 @@ namespace ObdeLor.OfficeTrainer
             Bounds = new Rectangle(area.Left, area.Top, StripWidth, area.Height);
         }
 
-        private void PositionPptBelowStrip()
+        private void PositionPptBesideStrip()
         {
             if (_placing || _closing || IsDisposed)
                 return;
             _placing = true;
             try
             {
-                PositionPptBelowStripCore();
+                PositionPptBesideStripCore();
             }
             finally
             {
@@ -260,7 +260,7 @@ namespace ObdeLor.OfficeTrainer
             }
         }
 
-        private void PositionPptBelowStripCore()
+        private void PositionPptBesideStripCore()
         {
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
             // The live form width is used, not StripWidth, so a strip the user widened (never
@@ -273,7 +273,7 @@ namespace ObdeLor.OfficeTrainer
                     // PowerPoint is set back to its normal window state before it is placed.
                     // _comPlaced is set only when every property succeeds, so a failure is retried
                     // on the next call.
-                    OfficeLate.Set(_xl, "WindowState", 1);
+                    OfficeLate.Set(_app, "WindowState", 1);
                     float dpiX = 96f;
                     float dpiY = 96f;
                     try
@@ -288,23 +288,23 @@ namespace ObdeLor.OfficeTrainer
                     // Office Left/Top/Width/Height are in points, so pixels are scaled by 72/dpi.
                     // At 96 DPI a 320 px strip gives Left = 320 * 72 / 96 = 240 pt, and a 1920 px
                     // work area gives Width = (1920 - 320) * 0.75 = 1200 pt.
-                    OfficeLate.Set(_xl, "Left", (float)((area.Left + stripWidth) * 72d / dpiX));
-                    OfficeLate.Set(_xl, "Top", (float)(area.Top * 72d / dpiY));
-                    OfficeLate.Set(_xl, "Width", (float)((area.Width - stripWidth) * 72d / dpiX));
-                    OfficeLate.Set(_xl, "Height", (float)(area.Height * 72d / dpiY));
+                    OfficeLate.Set(_app, "Left", (float)((area.Left + stripWidth) * 72d / dpiX));
+                    OfficeLate.Set(_app, "Top", (float)(area.Top * 72d / dpiY));
+                    OfficeLate.Set(_app, "Width", (float)((area.Width - stripWidth) * 72d / dpiX));
+                    OfficeLate.Set(_app, "Height", (float)(area.Height * 72d / dpiY));
                     _comPlaced = true;
                 }
                 catch { }
             }
             try
             {
-                if (_xlHwnd != IntPtr.Zero)
+                if (_pptHwnd != IntPtr.Zero)
                 {
                     // The COM placement runs only once, but this pixel-exact restore and move runs
                     // on every call. It snaps PowerPoint back beside the strip if it was maximised
                     // or dragged.
-                    NativeMethods.ShowWindow(_xlHwnd, SW_RESTORE);
-                    NativeMethods.MoveWindow(_xlHwnd, area.Left + stripWidth, area.Top, area.Width - stripWidth, area.Height, true);
+                    NativeMethods.ShowWindow(_pptHwnd, SW_RESTORE);
+                    NativeMethods.MoveWindow(_pptHwnd, area.Left + stripWidth, area.Top, area.Width - stripWidth, area.Height, true);
                 }
             }
             catch { }
@@ -319,7 +319,7 @@ namespace ObdeLor.OfficeTrainer
         protected override void WndProc(ref Message m)
         {
             base.WndProc(ref m);
-            if (_closing || !_embedded || _xlHwnd == IntPtr.Zero)
+            if (_closing || !_embedded || _pptHwnd == IntPtr.Zero)
                 return;
             // A low word of zero means the form is being deactivated. Only activation is forwarded
             // to PowerPoint, so its frame takes focus along with the exam form.
@@ -327,7 +327,7 @@ namespace ObdeLor.OfficeTrainer
             {
                 try
                 {
-                    NativeMethods.PostMessage(_xlHwnd, WM_ACTIVATE, m.WParam, m.LParam);
+                    NativeMethods.PostMessage(_pptHwnd, WM_ACTIVATE, m.WParam, m.LParam);
                     FocusPptPane();
                 }
                 catch { }
@@ -338,13 +338,13 @@ namespace ObdeLor.OfficeTrainer
         {
             try
             {
-                if (_xlHwnd == IntPtr.Zero)
+                if (_pptHwnd == IntPtr.Zero)
                     return;
                 if (_enumChildCb == null)
                     _enumChildCb = EnumChildProc;
                 _foundDocWnd = IntPtr.Zero;
-                NativeMethods.EnumChildWindows(_xlHwnd, _enumChildCb, IntPtr.Zero);
-                NativeMethods.SetFocus(_foundDocWnd != IntPtr.Zero ? _foundDocWnd : _xlHwnd);
+                NativeMethods.EnumChildWindows(_pptHwnd, _enumChildCb, IntPtr.Zero);
+                NativeMethods.SetFocus(_foundDocWnd != IntPtr.Zero ? _foundDocWnd : _pptHwnd);
             }
             catch { }
         }
@@ -533,12 +533,12 @@ namespace ObdeLor.OfficeTrainer
         {
             try
             {
-                if (_closing || _xlHwnd == IntPtr.Zero)
+                if (_closing || _pptHwnd == IntPtr.Zero)
                     return;
                 // PowerPoint is brought up without being activated, then made foreground. The
                 // strip is raised afterwards so it stays above it.
-                NativeMethods.SetWindowPos(_xlHwnd, NativeMethods.HWND_TOP, 0, 0, 0, 0, SWP_NOSIZE_NOMOVE_NOACTIVATE_SHOW);
-                NativeMethods.SetForegroundWindow(_xlHwnd);
+                NativeMethods.SetWindowPos(_pptHwnd, NativeMethods.HWND_TOP, 0, 0, 0, 0, SWP_NOSIZE_NOMOVE_NOACTIVATE_SHOW);
+                NativeMethods.SetForegroundWindow(_pptHwnd);
                 RaiseStrip();
             }
             catch { }
@@ -615,20 +615,20 @@ namespace ObdeLor.OfficeTrainer
             OfficeStarter.KillHiddenZombies(OfficeStarter.App.PowerPoint);
             try
             {
-                _xlWasRunning = Process.GetProcessesByName("POWERPNT").Length != 0;
+                _pptWasRunning = Process.GetProcessesByName("POWERPNT").Length != 0;
             }
             catch
             {
                 // If the process list cannot be read, PowerPoint is assumed to be already running.
                 // Cleanup then never quits or kills a PowerPoint the user had open.
-                _xlWasRunning = true;
+                _pptWasRunning = true;
             }
             object app = OfficeStarter.Create(OfficeStarter.App.PowerPoint);
-            _xl = app;
+            _app = app;
             if (OfficeStarter.LastPid > 0)
-                _xlPid = OfficeStarter.LastPid;
+                _pptPid = OfficeStarter.LastPid;
             object pres = OfficeStarter.AddPresentation(app);
-            _wb = pres;
+            _pres = pres;
             PptDeck.Build(app, pres, _rows);
             // These slide ids are taken right after the deck is built. Grading receives them as
             // the baseline of slides that existed before the candidate started.
@@ -655,7 +655,7 @@ namespace ObdeLor.OfficeTrainer
             {
                 if (_closing || IsDisposed)
                     return IntPtr.Zero;
-                IntPtr hwnd = OfficeLate.Hwnd(_xl);
+                IntPtr hwnd = OfficeLate.Hwnd(_app);
                 if (hwnd == IntPtr.Zero && i >= 10)
                     hwnd = FindFrame();
                 if (hwnd != IntPtr.Zero && NativeMethods.IsWindowVisible(hwnd))
@@ -692,7 +692,7 @@ namespace ObdeLor.OfficeTrainer
                             // A frame owned by this PowerPoint process wins and ends the search.
                             // Otherwise the first visible frame of any process is kept as a
                             // fallback.
-                            if (_xlPid > 0 && (int)pid == _xlPid)
+                            if (_pptPid > 0 && (int)pid == _pptPid)
                             {
                                 _frameFound = h;
                                 return false;
@@ -718,44 +718,44 @@ namespace ObdeLor.OfficeTrainer
         {
             if (_separate)
             {
-                _xlHwnd = WaitForOfficeWindow();
+                _pptHwnd = WaitForOfficeWindow();
                 try
                 {
                     uint pid;
-                    NativeMethods.GetWindowThreadProcessId(_xlHwnd, out pid);
+                    NativeMethods.GetWindowThreadProcessId(_pptHwnd, out pid);
                     // The pid is re-read from the window actually found. A zero handle yields pid
                     // 0, which turns off the dialog check and the forced kill.
-                    _xlPid = (int)pid;
+                    _pptPid = (int)pid;
                 }
                 catch { }
                 _embedded = false;
                 DialogRescue.Log("COMPATIBILITY MODE — PowerPoint alag window me");
-                PositionPptBelowStrip();
+                PositionPptBesideStrip();
                 StartDialogWatcher();
                 return;
             }
 
             try
             {
-                _xlHwnd = WaitForOfficeWindow();
+                _pptHwnd = WaitForOfficeWindow();
                 try
                 {
                     uint pid;
-                    NativeMethods.GetWindowThreadProcessId(_xlHwnd, out pid);
-                    _xlPid = (int)pid;
+                    NativeMethods.GetWindowThreadProcessId(_pptHwnd, out pid);
+                    _pptPid = (int)pid;
                 }
                 catch { }
-                long style = NativeMethods.GetWindowLong(_xlHwnd, GWL_STYLE).ToInt64();
+                long style = NativeMethods.GetWindowLong(_pptHwnd, GWL_STYLE).ToInt64();
                 // Removes the caption, sizing border and system buttons, so the window cannot be
                 // moved or closed on its own.
                 style &= ~WS_OVERLAPPEDWINDOW;
                 style |= WS_VISIBLE;
-                NativeMethods.SetWindowLong(_xlHwnd, GWL_STYLE, new IntPtr(style));
+                NativeMethods.SetWindowLong(_pptHwnd, GWL_STYLE, new IntPtr(style));
                 // GWL_HWNDPARENT sets the owner, not a parent: PowerPoint stays a top-level window
                 // positioned in screen coordinates, but Windows keeps it above the exam form in
                 // z-order.
-                NativeMethods.SetWindowLong(_xlHwnd, GWL_HWNDPARENT, Handle);
-                _embedded = _xlHwnd != IntPtr.Zero;
+                NativeMethods.SetWindowLong(_pptHwnd, GWL_HWNDPARENT, Handle);
+                _embedded = _pptHwnd != IntPtr.Zero;
                 DialogRescue.Log("OVERLAY mode — Excel top-level, owner = exam window");
             }
             catch
@@ -796,7 +796,7 @@ namespace ObdeLor.OfficeTrainer
 
         private void StartDialogWatcher()
         {
-            if (_xlHwnd == IntPtr.Zero)
+            if (_pptHwnd == IntPtr.Zero)
                 return;
             DialogRescue.Log("watcher started (embedded=" + _embedded + ")");
             _dlgWatch = new System.Windows.Forms.Timer { Interval = 150 };
@@ -821,7 +821,7 @@ namespace ObdeLor.OfficeTrainer
                 try
                 {
                     bool popupOpen;
-                    bool dialogOpen = DialogRescue.Tick(_xlHwnd, this, _seenDialogs, false, out popupOpen);
+                    bool dialogOpen = DialogRescue.Tick(_pptHwnd, this, _seenDialogs, false, out popupOpen);
                     // While a dialog is open the strip drops TopMost, so it cannot cover the
                     // dialog.
                     if (dialogOpen && TopMost)
@@ -847,7 +847,7 @@ namespace ObdeLor.OfficeTrainer
                         // The strip is raised at most once a second and never while a mouse button
                         // is held, so a drag in PowerPoint is not interrupted.
                         if ((!popupOpen || popupStale) && !NativeMethods.MouseButtonDown()
-                            && now - _lastStripRaise >= 1000 && DialogRescue.StripNeedsRaise(_xlHwnd, this))
+                            && now - _lastStripRaise >= 1000 && DialogRescue.StripNeedsRaise(_pptHwnd, this))
                         {
                             _lastStripRaise = now;
                             RaiseStrip();
@@ -874,7 +874,7 @@ namespace ObdeLor.OfficeTrainer
                         {
                             _repos.Stop();
                             if (!_closing && !IsDisposed)
-                                PositionPptBelowStrip();
+                                PositionPptBesideStrip();
                         };
                     }
                     // Restarting the timer on every resize means placement runs once, 200 ms after
@@ -896,17 +896,17 @@ namespace ObdeLor.OfficeTrainer
                     return;
                 if (_host == null || _host.IsDisposed || !_host.IsHandleCreated)
                     return;
-                if (_xlHwnd == IntPtr.Zero)
+                if (_pptHwnd == IntPtr.Zero)
                     return;
                 // A host under 50 px (minimised, or not yet laid out) would shrink PowerPoint to
                 // nothing, so it is skipped.
                 if (_host.ClientSize.Width < 50 || _host.ClientSize.Height < 50)
                     return;
-                OfficeLate.Set(_xl, "WindowState", 1);
+                OfficeLate.Set(_app, "WindowState", 1);
                 // PowerPoint is top-level, so the host's client origin is converted to screen
                 // coordinates.
                 Point origin = _host.PointToScreen(Point.Empty);
-                NativeMethods.MoveWindow(_xlHwnd, origin.X, origin.Y, _host.ClientSize.Width, _host.ClientSize.Height, true);
+                NativeMethods.MoveWindow(_pptHwnd, origin.X, origin.Y, _host.ClientSize.Width, _host.ClientSize.Height, true);
             }
             catch { }
         }
@@ -920,13 +920,13 @@ namespace ObdeLor.OfficeTrainer
             if (_officeCleaned)
                 return;
             _officeCleaned = true;
-            object pres = _wb;
-            object app = _xl;
+            object pres = _pres;
+            object app = _app;
             // The COM references are copied and the fields cleared, so nothing on the UI thread
             // touches them while the worker closes them. _officeCleaned makes repeat calls no-ops.
-            bool wasRunning = _xlWasRunning;
-            _wb = null;
-            _xl = null;
+            bool wasRunning = _pptWasRunning;
+            _pres = null;
+            _app = null;
             var done = new ManualResetEvent(false);
             var worker = new Thread(() =>
             {
@@ -969,11 +969,11 @@ namespace ObdeLor.OfficeTrainer
             try { finished = done.WaitOne(4000); } catch { }
             // If closing takes more than 4 s, the process is killed, but only one this form
             // started and only with a known pid.
-            if (!finished && !wasRunning && _xlPid > 0)
+            if (!finished && !wasRunning && _pptPid > 0)
             {
                 try
                 {
-                    Process proc = Process.GetProcessById(_xlPid);
+                    Process proc = Process.GetProcessById(_pptPid);
                     if (proc != null && !proc.HasExited)
                     {
                         proc.Kill();
@@ -991,7 +991,7 @@ namespace ObdeLor.OfficeTrainer
         {
             try
             {
-                if (_xlPid <= 0)
+                if (_pptPid <= 0)
                     return false;
                 if (_dlgFindCb == null)
                     _dlgFindCb = DialogFindProc;
@@ -1013,7 +1013,7 @@ namespace ObdeLor.OfficeTrainer
                     return true;
                 uint pid;
                 NativeMethods.GetWindowThreadProcessId(h, out pid);
-                if ((int)pid != _xlPid)
+                if ((int)pid != _pptPid)
                     return true;
                 var cls = new StringBuilder(64);
                 NativeMethods.GetClassName(h, cls, cls.Capacity);
@@ -1035,7 +1035,7 @@ namespace ObdeLor.OfficeTrainer
             try
             {
                 // Version 0 stands for an unknown version when it cannot be read.
-                version = GradeKit.Version(_xl);
+                version = GradeKit.Version(_app);
             }
             catch
             {
@@ -1116,7 +1116,7 @@ namespace ObdeLor.OfficeTrainer
                 bool ok;
                 try
                 {
-                    ok = _questions[i].GradeAll(_wb, _baseIds);
+                    ok = _questions[i].GradeAll(_pres, _baseIds);
                 }
                 catch
                 {

@@ -155,7 +155,7 @@ namespace ObdeLor.OfficeTrainer
                             // this re-placement happens at most twice.
                             if (_closing || IsDisposed || runs > 2)
                             { try { fix.Stop(); fix.Dispose(); } catch { } return; }
-                            PositionWordBelowStrip();
+                            PositionWordBesideStrip();
                         };
                         fix.Start();
                     }
@@ -245,17 +245,17 @@ namespace ObdeLor.OfficeTrainer
             Bounds = new Rectangle(wa.Left, wa.Top, StripWidth, wa.Height);
         }
 
-        private void PositionWordBelowStrip()
+        private void PositionWordBesideStrip()
         {
             // MoveWindow and the Bounds change below raise Resize/Move events that lead back here.
             // The flag drops those nested calls so placement cannot recurse.
             if (_placing || _closing || IsDisposed) return;
             _placing = true;
-            try { PositionWordBelowStripCore(); }
+            try { PositionWordBesideStripCore(); }
             finally { _placing = false; }
         }
 
-        private void PositionWordBelowStripCore()
+        private void PositionWordBesideStripCore()
         {
             Rectangle wa = Screen.PrimaryScreen.WorkingArea;
             // Uses the strip's current width, so a strip the user widened still sits flush against
@@ -661,7 +661,7 @@ namespace ObdeLor.OfficeTrainer
                 catch { }
                 _embedded = false;
                 DialogRescue.Log("COMPATIBILITY MODE — Word alag window me");
-                PositionWordBelowStrip();
+                PositionWordBesideStrip();
                 // StartDialogWatcher returns at once when no Word window handle was found.
                 StartDialogWatcher();
                 return;
@@ -759,7 +759,7 @@ namespace ObdeLor.OfficeTrainer
                         _repos.Tick += delegate
                         {
                             _repos.Stop();
-                            if (!_closing && !IsDisposed) PositionWordBelowStrip();
+                            if (!_closing && !IsDisposed) PositionWordBesideStrip();
                         };
                     }
                     // Stop then Start restarts the 200 ms wait, so a burst of resizes repositions
