@@ -12,11 +12,11 @@ namespace ObdeLor.OfficeTrainer {
         /// Any failure reading the current exam becomes null, so every caller falls back to its
         /// defaults.
         /// </summary>
-        static ExamInfo X { get { try { return ExamCatalog.Current; } catch { return null; } } }
-        public static string ExamName { get { var e = X; return e == null ? "" : (e.name ?? ""); } }
+        static ExamInfo CurrentExam { get { try { return ExamCatalog.Current; } catch { return null; } } }
+        public static string ExamName { get { var e = CurrentExam; return e == null ? "" : (e.name ?? ""); } }
         public static int Minutes(string kind) {
             try {
-                var e = X; if (e == null) return 10;
+                var e = CurrentExam; if (e == null) return 10;
                 int m = kind == "typing_hi" ? e.TypingMinutes(true) : kind == "typing_en" ? e.TypingMinutes(false)
                         : kind == "ppt" ? e.Ppt.minutes : e.EffFor(kind).minutes;
                 // Zero or negative minutes fall back to 10, as do a missing exam and any
@@ -27,17 +27,17 @@ namespace ObdeLor.OfficeTrainer {
         public static double Max(string kind) { return ProgressStore.MaxOf(kind); }
         public static double Pass(string kind) { return ProgressStore.PassOf(kind); }
         public static TypingGrader.Rules Typing() {
-            try { var e = X; return e == null ? null : e.TypingRules(); } catch { return null; }
+            try { var e = CurrentExam; return e == null ? null : e.TypingRules(); } catch { return null; }
         }
         public static bool WantKruti() {
             // A missing exam throws here and yields true. Any word_font other than "unicode" (any
             // case), null included, also gives true.
-            try { return !string.Equals(X.EffFor("word").word_font, "unicode", StringComparison.OrdinalIgnoreCase); }
+            try { return !string.Equals(CurrentExam.EffFor("word").word_font, "unicode", StringComparison.OrdinalIgnoreCase); }
             catch { return true; }
         }
         public static void UseScheme(string kind) {
             try {
-                var e = X;
+                var e = CurrentExam;
                 if (e == null) { ResultForm.ResetExam(); return; }
                 if (kind == "ppt") {
                     var p = e.Ppt;
@@ -55,7 +55,7 @@ namespace ObdeLor.OfficeTrainer {
         // प्रयास में केवल स्कीम के प्रश्न (पहले N क्रमांक) दिखाएँ
         public static List<QuestionSpec> Limit(List<QuestionSpec> specs, string kind) {
             int lim = 0;
-            try { var e = X; if (e != null) lim = kind == "ppt" ? e.Ppt.questions : e.EffFor(kind).question_limit; } catch { lim = 0; }
+            try { var e = CurrentExam; if (e != null) lim = kind == "ppt" ? e.Ppt.questions : e.EffFor(kind).question_limit; } catch { lim = 0; }
             // With no exam, a failed lookup or a limit of zero or less, the same list instance
             // comes back unchanged, nulls included. Nulls are removed only when a limit applies.
             if (specs == null || lim <= 0) return specs;

@@ -254,24 +254,24 @@ namespace ObdeLor.OfficeTrainer
             _catRow.Controls.Clear();
 
             List<string> cats = AvailableCategories();
-            ExamInfo exCat = ExamCatalog.Current;
-            string tag = exCat != null ? exCat.Logo : "";
-            const int rightLands = 2;   // दाएँ दो कार्ड: My Test + My Progress
+            ExamInfo exam = ExamCatalog.Current;
+            string tag = exam != null ? exam.Logo : "";
+            const int rightCards = 2;   // दाएँ दो कार्ड: My Test + My Progress
             TableLayoutPanel row = new TableLayoutPanel
             {
                 Dock = DockStyle.Fill,
-                ColumnCount = cats.Count + rightLands,
+                ColumnCount = cats.Count + rightCards,
                 RowCount = 1,
                 BackColor = UI.Bg
             };
             // Every card gets an equal share. For example, 3 categories plus 2 right cards give 20
             // percent each.
-            for (int i = 0; i < cats.Count + rightLands; i++)
-                row.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / (cats.Count + rightLands)));
+            for (int i = 0; i < cats.Count + rightCards; i++)
+                row.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / (cats.Count + rightCards)));
             row.RowStyles.Add(new RowStyle(SizeType.Percent, 100f));
             NoFlicker(row);
 
-            string pattern = (exCat != null ? exCat.Logo + " pattern" : "");
+            string pattern = (exam != null ? exam.Logo + " pattern" : "");
             for (int i = 0; i < cats.Count; i++)
             {
                 string cat = cats[i];
@@ -284,7 +284,7 @@ namespace ObdeLor.OfficeTrainer
                         Color.FromArgb(16, 124, 65), tag), i, 0);
                 else
                     row.Controls.Add(CatCard(CatTyping, "T", "Typing Speed Test",
-                        (exCat != null ? exCat.Logo + " rules से  ·  " : "") + TypingLangs(),
+                        (exam != null ? exam.Logo + " rules से  ·  " : "") + TypingLangs(),
                         Color.FromArgb(102, 74, 222), tag), i, 0);
             }
             row.Controls.Add(MyTestCard(), cats.Count, 0);       // अपना टेस्ट बनाएँ
@@ -690,10 +690,9 @@ namespace ObdeLor.OfficeTrainer
         // Columns from the right edge: star + button, best (150), last score (150), then three 118px columns.
         private static int[] ColumnX(int w)
         {
-            const int pad = 16;
             // The button plus a 12 px gap plus the star width stay pinned to the right edge. This
             // matches where place() puts the star, at x[7] + BtnW + 12.
-            int actionX = w - pad - StarW - 12 - BtnW;   // star + button pinned right
+            int actionX = w - RightPad - StarW - 12 - BtnW;   // star + button pinned right
             int bestX = actionX - 150;
             int scoreX = bestX - 150;
             int questionsX = scoreX - 118;

@@ -341,8 +341,8 @@ namespace ObdeLor.OfficeTrainer
                 {
                     // Break stage with a review: the next-part line, sized to its text, on top;
                     // the review fills the height under it.
-                    int timeH = LiveUi.TextH(_big.Text, _big.Font, w) + 6;
-                    _big.Bounds = new Rectangle(Side, 14, w, timeH);
+                    int bigH = LiveUi.TextH(_big.Text, _big.Font, w) + 6;
+                    _big.Bounds = new Rectangle(Side, 14, w, bigH);
                     int viewTop = _big.Bottom + 8;
                     _reviewView.Bounds = new Rectangle(Side, viewTop, w,
                                                        Math.Max(120, h - viewTop - 14));

@@ -126,7 +126,7 @@ namespace ObdeLor.OfficeTrainer
             Say("Test के समय Word / Excel को न छुएँ। हर exercise में software हर question खुद करके जाँचता है।");
         }
 
-        int Txt(string t) { return TextRenderer.MeasureText(t, Font).Width; }
+        int TextWidth(string t) { return TextRenderer.MeasureText(t, Font).Width; }
 
         void LayoutAll()
         {
@@ -137,7 +137,7 @@ namespace ObdeLor.OfficeTrainer
             int gap = Font.Height / 2 + 4, half = Font.Height / 3 + 2;
             int rowH = Math.Max(_pass.PreferredHeight, Font.Height + 8);
             int line = rowH + 4;
-            int labW = Math.Max(Txt(_lblPass.Text), Txt(_lblQuery.Text)) + gap;
+            int labW = Math.Max(TextWidth(_lblPass.Text), TextWidth(_lblQuery.Text)) + gap;
             int y = gap;
             _lblPass.Location = new Point(gap, y + (rowH - _lblPass.PreferredHeight) / 2);
             _pass.SetBounds(gap + labW, y, Math.Max(80, W - gap * 2 - labW), rowH);
@@ -147,7 +147,7 @@ namespace ObdeLor.OfficeTrainer
             _rbPpt.Location = new Point(_rbWord.Right + gap * 2, _rbExcel.Top);
             _cbKruti.Location = new Point(_rbPpt.Right + gap * 3, y + (line - _cbKruti.PreferredSize.Height) / 2);
             y += line + half;
-            int fetchW = Txt(_fetch.Text) + gap * 2, allW = Txt(_all.Text) + gap * 2;
+            int fetchW = TextWidth(_fetch.Text) + gap * 2, allW = TextWidth(_all.Text) + gap * 2;
             _lblQuery.Location = new Point(gap, y + (line - _lblQuery.PreferredHeight) / 2);
             int qW = Math.Max(80, W - gap * 2 - labW - fetchW - allW - half * 2);
             _query.SetBounds(gap + labW, y + (line - rowH) / 2, qW, rowH);
@@ -161,7 +161,7 @@ namespace ObdeLor.OfficeTrainer
             int listH = Math.Max(rowH * 3, fixedH * 55 / 100);
             _list.SetBounds(gap, y, W - gap * 2, listH);
             y += listH + half;
-            int runW = Txt(_run.Text) + gap * 2, stopW = Txt(_stop.Text) + gap * 2;
+            int runW = TextWidth(_run.Text) + gap * 2, stopW = TextWidth(_stop.Text) + gap * 2;
             _run.SetBounds(gap, y, runW, line);
             _stop.SetBounds(gap + runW + half, y, stopW, line);
             int statX = gap + runW + half + stopW + half * 2;
@@ -277,24 +277,24 @@ namespace ObdeLor.OfficeTrainer
             DateTime start = DateTime.Now;
             object app = null;
             int appPid = 0;
-            bool previousWord = false, killClickRun = true;
+            bool isWord = false, krutiWanted = true;
             bool pptWasRunning = false; // PowerPoint: did a normal instance already exist?
-            bool previousPpt = false;
+            bool isPpt = false;
             try
             {
-                previousWord = _listIsWord;
-                previousPpt = _listIsPpt;
-                killClickRun = _cbKruti.Checked;
-                OfficeStarter.App whichApp = previousPpt ? OfficeStarter.App.PowerPoint
-                    : (previousWord ? OfficeStarter.App.Word : OfficeStarter.App.Excel);
-                string appName = previousPpt ? "PowerPoint" : (previousWord ? "Word" : "Excel");
+                isWord = _listIsWord;
+                isPpt = _listIsPpt;
+                krutiWanted = _cbKruti.Checked;
+                OfficeStarter.App whichApp = isPpt ? OfficeStarter.App.PowerPoint
+                    : (isWord ? OfficeStarter.App.Word : OfficeStarter.App.Excel);
+                string appName = isPpt ? "PowerPoint" : (isWord ? "Word" : "Excel");
                 Say(appName + " खोल रहा हूँ…");
 
                 // Reap hidden-window zombies left by earlier crashed/aborted self-tests on
                 // this machine — they hold the file lock and make grading stall per question.
                 OfficeStarter.KillHiddenZombies(whichApp);
 
-                if (previousPpt)
+                if (isPpt)
                 {
                     // If the process list cannot be read, assume PowerPoint is already running, so
                     // this run neither quits it nor records a PID to kill.
@@ -305,22 +305,22 @@ namespace ObdeLor.OfficeTrainer
                 app = OfficeStarter.Create(whichApp);
                 // PowerPoint: if a normal instance was already running, recording its PID
                 // would make the finally-block kill the user's own presentations.
-                appPid = (previousPpt && pptWasRunning) ? 0 : OfficeStarter.LastPid;
+                appPid = (isPpt && pptWasRunning) ? 0 : OfficeStarter.LastPid;
                 // Each app takes a different type here: PowerPoint a numeric enum, Word the number
                 // 0, Excel a boolean.
-                if (previousPpt)
+                if (isPpt)
                     OfficeLate.Set(app, "DisplayAlerts", (object)1); // ppAlertsAll
                 else
-                    OfficeLate.Set(app, "DisplayAlerts", previousWord ? (object)0 : (object)false);
+                    OfficeLate.Set(app, "DisplayAlerts", isWord ? (object)0 : (object)false);
                 // PowerPoint is not shown; Word and Excel get a visible window.
-                if (!previousPpt)
+                if (!isPpt)
                 {
-                    if (previousWord) OfficeStarter.ShowWord(app);
+                    if (isWord) OfficeStarter.ShowWord(app);
                     else OfficeStarter.ShowExcel(app);
                 }
                 Say(appName + " version " + GradeKit.Str(OfficeLate.Get(app, "Version"))
-                    + " · grader " + (previousPpt ? "PPT-v1.0" : (previousWord ? "EXACT-v5.3" : "EXACT-v4.6"))
-                    + (previousWord ? (killClickRun ? " · Hindi = Krutidev" : " · Hindi = Unicode") : ""));
+                    + " · grader " + (isPpt ? "PPT-v1.0" : (isWord ? "EXACT-v5.3" : "EXACT-v4.6"))
+                    + (isWord ? (krutiWanted ? " · Hindi = Krutidev" : " · Hindi = Unicode") : ""));
 
                 // _cancel is checked only between exercises here. Inside an exercise the runner
                 // gets it through the () => _cancel callback.
@@ -336,8 +336,8 @@ namespace ObdeLor.OfficeTrainer
                         _status.Text = (idx + 1) + "/" + pick.Count + "  " + msg;
                         Application.DoEvents();
                     };
-                    StExercise res = previousPpt ? SelfTestPptRunner.Run(app, ex, set, () => _cancel)
-                        : (previousWord ? SelfTestRunner.RunWord(app, ex, killClickRun, set, () => _cancel)
+                    StExercise res = isPpt ? SelfTestPptRunner.Run(app, ex, set, () => _cancel)
+                        : (isWord ? SelfTestRunner.RunWord(app, ex, krutiWanted, set, () => _cancel)
                                         : SelfTestRunner.RunExcel(app, ex, set, () => _cancel));
                     results.Add(res);
 
@@ -374,10 +374,10 @@ namespace ObdeLor.OfficeTrainer
                         // Falls back to the temp folder when the desktop folder does not exist.
                         string dir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                         if (!Directory.Exists(dir)) dir = Path.GetTempPath();
-                        string file = Path.Combine(dir, "SelfTest-" + (previousPpt ? "PowerPoint" : (previousWord ? "Word" : "Excel"))
+                        string file = Path.Combine(dir, "SelfTest-" + (isPpt ? "PowerPoint" : (isWord ? "Word" : "Excel"))
                             + "-" + start.ToString("yyyyMMdd-HHmm") + ".html");
                         // UTF-8 without a byte-order mark.
-                        File.WriteAllText(file, SelfTestRunner.Report(results, app, start, previousWord, previousPpt), new UTF8Encoding(false));
+                        File.WriteAllText(file, SelfTestRunner.Report(results, app, start, isWord, isPpt), new UTF8Encoding(false));
                         Say("Report: " + file);
                         try { Process.Start(file); } catch { }
                     }
@@ -393,11 +393,11 @@ namespace ObdeLor.OfficeTrainer
                     // user already had stays open.
                     if (app != null)
                     {
-                        if (previousPpt)
+                        if (isPpt)
                         {
                             if (!pptWasRunning) OfficeLate.Call(app, "Quit");
                         }
-                        else if (previousWord) OfficeLate.Call(app, "Quit", 0);
+                        else if (isWord) OfficeLate.Call(app, "Quit", 0);
                         else { OfficeLate.Set(app, "DisplayAlerts", false); OfficeLate.Call(app, "Quit"); }
                     }
                 }

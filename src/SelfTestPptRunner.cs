@@ -25,8 +25,8 @@ namespace ObdeLor.OfficeTrainer
                 // Questions are built before the deck is created, so a malformed question set
                 // throws before PowerPoint opens anything.
                 var qs = PptDynamicGrader.Build(ex.questions);
-                var presesThe = OfficeLate.Get(app, "Presentations");
-                pres = OfficeLate.Call(presesThe, "Add", new object[] { -1 });   // -1 = WithWindow
+                var presentations = OfficeLate.Get(app, "Presentations");
+                pres = OfficeLate.Call(presentations, "Add", new object[] { -1 });   // -1 = WithWindow
                 if (pres == null) throw new Exception("PowerPoint me naya presentation nahi bana");
 
                 PptDeck.Build(app, pres, ex.paragraphs);

@@ -476,7 +476,7 @@ namespace ObdeLor.OfficeTrainer
             btnBar.Controls.Add(endBtn);
 
             // ---- typing box (bottom) ----
-            _typeWrap = new Panel { Dock = DockStyle.Bottom, Height = 240, BackColor = PageBg, Padding = new Padding(16, 4, 16, 4) };
+            _typeWrap = new Panel { Dock = DockStyle.Bottom, Height = 240, BackColor = PageBg, Padding = new Padding(SidePaddingNormal, 4, SidePaddingNormal, 4) };
             Panel typeInner = new Panel { Dock = DockStyle.Fill, BackColor = Color.White, Padding = new Padding(10, 8, 10, 8) };
             typeInner.Paint += delegate(object s, PaintEventArgs e)
             {
@@ -522,7 +522,7 @@ namespace ObdeLor.OfficeTrainer
             _typeWrap.Controls.Add(typeInner);
 
             // ---- current passage (top) ----
-            _passWrap = new Panel { Dock = DockStyle.Fill, BackColor = PageBg, Padding = new Padding(16, 12, 16, 4) };
+            _passWrap = new Panel { Dock = DockStyle.Fill, BackColor = PageBg, Padding = new Padding(SidePaddingNormal, 12, SidePaddingNormal, 4) };
             Panel passInner = new Panel { Dock = DockStyle.Fill, BackColor = Color.White, Padding = new Padding(12, 10, 10, 10) };
             passInner.Paint += delegate(object s, PaintEventArgs e)
             {
