@@ -80,8 +80,8 @@ namespace ObdeLor.OfficeTrainer
                         txt = txt.Substring(0, txt.Length - tail);
                     }
                     if (!HasDeva(txt)) { latinRanges.Add(new[] { ToInt(OfficeLate.Get(dup, "Start")), ToInt(OfficeLate.Get(dup, "End")) }); continue; }
-                    List<int[]> thisln;
-                    string kd = ToKruti(txt, out thisln);
+                    List<int[]> latinHere;
+                    string kd = ToKruti(txt, out latinHere);
                     // Start is read before Text is replaced, because the latin offsets are
                     // relative to where the new text begins.
                     int p0 = ToInt(OfficeLate.Get(dup, "Start"));
@@ -90,7 +90,7 @@ namespace ObdeLor.OfficeTrainer
                     // These positions assume that paragraphs after this one do not shift. That
                     // holds only when the Kruti Dev text has the same length as the Unicode text
                     // it replaces.
-                    foreach (int[] l in thisln) latinRanges.Add(new[] { p0 + l[0], p0 + l[1] });
+                    foreach (int[] l in latinHere) latinRanges.Add(new[] { p0 + l[0], p0 + l[1] });
                 }
                 if (!any)
                 {

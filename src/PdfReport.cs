@@ -302,7 +302,7 @@ namespace ObdeLor.OfficeTrainer
         /// Object layout: 1 Catalog, 2 Pages, 3 Info, then three objects per page from 4 (page,
         /// content, image). Page 0 uses 4, 5, 6 and page 1 uses 7, 8, 9.
         /// </summary>
-        private static void WritePdf(string path, List<byte[]> jpgs, string title,
+        private static void WritePdf(string path, List<byte[]> images, string title,
                                      List<byte[]> contents = null)
         {
             using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write))
@@ -315,7 +315,7 @@ namespace ObdeLor.OfficeTrainer
                 w("%PDF-1.4\n%");
                 // A comment line of bytes above 127 marks the file as binary for transfer tools.
                 fs.Write(new byte[] { 0xE2, 0xE3, 0xCF, 0xD3, 0x0A }, 0, 5);
-                int n = jpgs.Count, first = 4;
+                int n = images.Count, first = 4;
                 Action<int> obj = id =>
                 {
                     while (offsets.Count < id) offsets.Add(0);
@@ -367,9 +367,9 @@ namespace ObdeLor.OfficeTrainer
                     // by PH*Scale, 3 bytes per pixel, under a zlib stream.
                     w("<< /Type /XObject /Subtype /Image /Width " + (PW * Scale) + " /Height " +
                       (PH * Scale) + " /ColorSpace /DeviceRGB /BitsPerComponent 8 " +
-                      "/Interpolate true /Filter /FlateDecode /Length " + jpgs[i].Length +
+                      "/Interpolate true /Filter /FlateDecode /Length " + images[i].Length +
                       " >>\nstream\n");
-                    fs.Write(jpgs[i], 0, jpgs[i].Length);
+                    fs.Write(images[i], 0, images[i].Length);
                     w("\nendstream\nendobj\n");
                 }
                 // startxref points at the "xref" keyword, so its offset is taken before writing
@@ -377,12 +377,12 @@ namespace ObdeLor.OfficeTrainer
                 long xref = fs.Position;
                 // Object 0 is the free-list head, so the entry count is one more than the number
                 // of objects.
-                int xencOuts = offsets.Count + 1;
-                w("xref\n0 " + xencOuts + "\n0000000000 65535 f \n");
+                int xrefSize = offsets.Count + 1;
+                w("xref\n0 " + xrefSize + "\n0000000000 65535 f \n");
                 // Each entry is a 10-digit offset, a 5-digit generation and "n", padded to the
                 // 20-byte fixed width.
                 foreach (long o in offsets) w(o.ToString("D10", CultureInfo.InvariantCulture) + " 00000 n \n");
-                w("trailer\n<< /Size " + xencOuts + " /Root 1 0 R /Info 3 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
+                w("trailer\n<< /Size " + xrefSize + " /Root 1 0 R /Info 3 0 R >>\nstartxref\n" + xref + "\n%%EOF\n");
             }
         }
 
@@ -1220,7 +1220,7 @@ namespace ObdeLor.OfficeTrainer
                             // checker.
                             if (note.Contains("poore paragraph par")) wholeParagraph++;
                             if (note.Contains("occurrences=0") && !note.Contains("occurrence #")) wordMissing++;
-                            if (_excel && Regex(note)) typedValue++;
+                            if (_excel && TypedValueNote(note)) typedValue++;
                         }
                         // A question counts as partly done when it has both passed and failed
                         // checks.
@@ -1244,7 +1244,7 @@ namespace ObdeLor.OfficeTrainer
             }
 
             // A cell note showing a plain value where a formula was expected.
-            private static bool Regex(string note)
+            private static bool TypedValueNote(string note)
             {
                 return System.Text.RegularExpressions.Regex.IsMatch(note ?? "", "\\$[A-Z]{1,2}\\$\\d+ [^=|\\s]");
             }
