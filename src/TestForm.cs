@@ -29,7 +29,7 @@ namespace ObdeLor.OfficeTrainer
         private System.Windows.Forms.Timer _timer;
         private bool _closing;
 
-        // Exam workspace (Revision 4+)
+        // Exam workspace
         private bool _submitted;
         private FlowLayoutPanel _qList;
         private Panel[] _qCards;
@@ -381,7 +381,7 @@ namespace ObdeLor.OfficeTrainer
             top.Controls.Add(heading);
             top.Controls.Add(_timerLabel);
 
-            // Exam workspace = every question, all at once (Revision 4+)
+            // Exam workspace = every question, all at once
             _qList = new FlowLayoutPanel
             {
                 Dock = DockStyle.Fill,
@@ -643,7 +643,7 @@ namespace ObdeLor.OfficeTrainer
             return IntPtr.Zero;
         }
 
-        // Revision 4: strip layout is the primary path.
+        // The strip layout is the primary path.
         private void TryEmbedWord()
         {
             if (_separate)
