@@ -528,8 +528,8 @@ namespace ObdeLor.OfficeTrainer
                     if (!GradeKit.Tri(GradeKit.G(numbering, "Active"))) return false;
                     int mode = GradeKit.Int(GradeKit.G(numbering, "RestartMode"), -1); // 0 page, 1 section, 2 continuous
                     x.See("restartMode=" + mode);
-                    if (vk == "continuous") return mode == 0;
-                    if (vk == "restart_page") return mode == 2;
+                    if (vk == "continuous") return mode == 2;
+                    if (vk == "restart_page") return mode == 0;
                     if (vk == "restart_section") return mode == 1;
                     return true;
                 }

@@ -243,6 +243,7 @@ namespace OfficeStandIns
         public float Gutter { get; set; }
         public int GutterPos { get; set; }            // wdGutterPosLeft 0, Top 1, Right 2
         public int VerticalAlignment { get; set; }    // wdAlignVerticalTop 0, Center 1, Justify 2, Bottom 3
+        public WordLineNumbering LineNumbering { get; } = new WordLineNumbering();
 
         /// <summary>wdOrientPortrait 0, wdOrientLandscape 1; turning the page swaps its sides.</summary>
         public int Orientation
@@ -255,6 +256,12 @@ namespace OfficeStandIns
                 _orientation = value;
             }
         }
+    }
+
+    public class WordLineNumbering
+    {
+        public int Active { get; set; }
+        public int RestartMode { get; set; }          // wdRestartPage 0, wdRestartSection 1, wdRestartContinuous 2
     }
 
     /// <summary>The document is one section.</summary>

@@ -92,6 +92,11 @@ namespace ObdeLor.OfficeTrainer.Tests
             OfficeLate.Set(OfficeLate.Get(Hit(d, "typing speed", 2), "Font"), "Color", 255);
             OfficeLate.Set(OfficeLate.Get(OfficeLate.Get(d, "Content"), "Font"), "Size", 18.0);
             Assert.Equal(new[] { true, true, true, true }, Grade(qs, d));
+
+            qs = DynamicGrader.Build(new List<QuestionSpec> { Spec(1, "line_numbers_on", 0, "", "continuous"), Spec(2, "line_numbers_on", 0, "", "restart_page") });
+            d.PageSetup.LineNumbering.Active = -1;
+            d.PageSetup.LineNumbering.RestartMode = 2;   // wdRestartContinuous
+            Assert.Equal(new[] { true, false }, Grade(qs, d));
         }
     }
 }
