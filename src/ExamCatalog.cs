@@ -289,10 +289,6 @@ namespace ObdeLor.OfficeTrainer
                         if (e.rules == null) e.rules = new ExamRules();
                         if (e.chips == null) e.chips = new List<ExamChip>();
                         if (e.counts == null) e.counts = new Dictionary<string, int>();
-                        // A server exam without ids gets an empty list, so Has() then rejects
-                        // every exercise with a positive id; only the built-in exam keeps ids null
-                        // and so shows all exercises.
-                        if (e.ids == null) e.ids = new List<int>();
                         clean.Add(e);
                     }
                 }

@@ -296,10 +296,8 @@ namespace ObdeLor.OfficeTrainer
                         if (e.rules == null) e.rules = new ExamRules();
                         if (e.chips == null) e.chips = new List<ExamChip>();
                         if (e.counts == null) e.counts = new Dictionary<string, int>();
-                        if (e.ids == null) e.ids = new List<int>();
                         clean.Add(e);
                     }
-            // The built-in entry is added after the cleaning loop, so its null ids is kept.
             if (clean.Count == 0) clean.Add(BuiltInRssb());
             _all = clean;
             // Keeps the in-memory selection across reloads. On first load the stored choice is

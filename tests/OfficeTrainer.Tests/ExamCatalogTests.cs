@@ -41,6 +41,9 @@ namespace ObdeLor.OfficeTrainer.Tests
             ExamCatalog.Select("nope");                              // unknown code: the default exam
             Assert.Equal("aa", ExamCatalog.Current.code);
             Assert.False(ExamCatalog.Apply(TwoExams()));             // same list again: no change
+
+            ExamCatalog.Apply(JsonConvert.DeserializeObject<List<ExamInfo>>(@"[{""code"":""cc"",""name"":""Exam C""}]"));
+            Assert.True(ExamCatalog.Has(new ExerciseInfo { id = 201 }));   // no ids: every exercise
         }
     }
 }
